@@ -1,0 +1,266 @@
+using System;
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class GameWin1 : ViewBase
+{
+    private Text		 _goldText;
+    private Image		 _goldIcon;
+    private Button       _btn1;
+    private Button       _btn2;
+    private Button       _btn3;
+    private Button       _btn4;
+    private Button       _btn5;
+    private RectTransform _gold;
+    private RectTransform _icon;
+    private int           r;
+
+    //红包
+    private RectTransform _cash;
+    private Button  _cashButton;
+    private Text    _cashText;
+    
+    //定时送钱
+    private          Button _onlineBtn;
+    private          Text   _onlineText;
+    private          Button _taskBtn;
+    private          Vector2 _cashPos;
+    private          Vector2 _onlineBtnPos;
+    private          Vector2 _taskBtnPos;
+    private          Timer _timer;
+
+    public override void InitUIMono(BaseMonoBehaviour uiMono)
+    {
+        base.InitUIMono(uiMono);
+        _icon   = transform.Find("icon").GetComponent<RectTransform>();
+        _gold   = transform.Find("gold").GetComponent<RectTransform>(); 
+        _goldText = transform.Find("gold/goldText").GetComponent<Text>();
+        _goldIcon= transform.Find("gold/goldIcon").GetComponent<Image>();
+        _btn1 = transform.Find("btn1").GetComponent<Button>();
+        _btn2 = transform.Find("btn2").GetComponent<Button>();
+        _btn3 = transform.Find("btn3").GetComponent<Button>();
+        _btn4 = transform.Find("btn4").GetComponent<Button>();
+        _btn5 = transform.Find("btn5").GetComponent<Button>();
+
+        _cash = transform.Find("cash").GetComponent<RectTransform>();
+        _cashButton = transform.Find("cash/button").GetComponent<Button>();
+        _cashText = transform.Find("cash/text").GetComponent<Text>();
+        _cashPos= _cash.anchoredPosition;
+        
+        _onlineBtn = transform.Find("onlineBtn").GetComponent<Button>();
+        _onlineText = transform.Find("onlineBtn/text").GetComponent<Text>();
+        _onlineBtnPos = _onlineBtn.GetComponent<RectTransform>().anchoredPosition;
+        _taskBtn = transform.Find("taskBtn").GetComponent<Button>();
+        _taskBtnPos = _taskBtn.GetComponent<RectTransform>().anchoredPosition;
+    }
+
+    protected override void OnEnable()
+    {
+        base.OnEnable();
+        _btn1.onClick.AddListener(() => { SoundMgr.Instance.PlayBtnClick(); ViewMgr.Instance.CloseView<GameWin1>(); Game.Next();});
+        
+        Action<bool> act =isDouble =>
+        {
+            if (isDouble)
+            {
+                Request.VideoReport(Request.VideoType.GameWin);
+                Game.AddVideo(); 
+                Game.AddSpaceAction(2);
+            }
+
+            Action showNextBtn = () =>
+            {
+                _btn1.transform.DOScale(Vector3.zero,0.2f);
+                _btn2.transform.DOScale(Vector3.zero,0.2f);
+                _gold.gameObject.SetActive(false);
+                _btn3.gameObject.SetActive(false);
+                //显示以下
+                _onlineBtn.gameObject.SetActive(true);
+                _cash.gameObject.SetActive(true);
+                _taskBtn.gameObject.SetActive(true);
+                
+                //显示红包
+                if((Player.Instance.TotalWinNum+1)%5 == 0)
+                    ViewMgr.Instance.OpenView<HongBaoView>();
+                else
+                {
+                    _btn4.GetComponent<RectTransform>().DOScale(Vector3.one,0.2f).SetEase(Ease.InBack);
+                    _btn5.GetComponent<RectTransform>().DOScale(Vector3.one,0.2f).SetEase(Ease.InBack);
+                    _taskBtn.GetComponent<RectTransform>().DOAnchorPos(_taskBtnPos,0.2f).SetEase(Ease.InBack); ;
+                    _onlineBtn.GetComponent<RectTransform>().DOAnchorPos(_onlineBtnPos,0.2f).SetEase(Ease.InBack);
+                    _cash.DOAnchorPos(_cashPos,0.2f).SetEase(Ease.InBack);
+                }
+            };
+        
+            Game.Report(() =>
+			{
+				UIAnimKit.GoodsAwardAnim(_goldIcon.GetComponent<RectTransform>(), UIAnimKit.GoodsType.Gold, true);
+				Timer.Start(0.7f, showNextBtn);
+               
+			}, showNextBtn);
+        };
+        
+        _btn2.onClick.AddListener(()=>
+		{
+			SoundMgr.Instance.PlayBtnClick();
+            ShareAdExt.LoadAutoShowRewardAd(b =>
+            {
+                if (b)
+                {
+                    var text = _goldText.text + " x2";
+                    _goldText.DOText(text,0.2f);
+                }
+                act(b);
+            });
+		});
+        _btn3.onClick.AddListener(()=>
+		{
+			SoundMgr.Instance.PlayBtnClick();
+			act(false);
+		});
+        _btn4.onClick.AddListener(()=>
+		{
+			SoundMgr.Instance.PlayBtnClick();
+			ViewMgr.Instance.CloseView<GameWin1>();
+			Game.Done();
+		});
+        _btn5.onClick.AddListener(()=>
+        {
+	        SoundMgr.Instance.PlayBtnClick();
+	        ViewMgr.Instance.CloseView<GameWin1>();
+	        Game.Clear();
+	        Game.Enter();
+        });
+        _onlineBtn.onClick.AddListener(() =>
+        {
+	        SoundMgr.Instance.PlayBtnClick();
+	        ViewMgr.Instance.OpenView<OnLineView>();
+        });
+        _taskBtn.onClick.AddListener(() =>
+        {
+	        SoundMgr.Instance.PlayBtnClick();
+	        ViewMgr.Instance.OpenView<DailyTaskView>();
+        });
+        _cashButton.onClick.AddListener(()=>
+        {
+	        SoundMgr.Instance.PlayBtnClick();
+	        ViewMgr.Instance.OpenView<WithdrawView>();
+        });
+        
+        Player.Instance.AddListener<PlayerChangeEvent>(Refresh);
+        Refresh(null, null);
+        if(Player.Instance.OnlineTime == -1)
+        {
+	        _timer?.Stop(); 
+	        _onlineBtn.gameObject.SetActive(false);
+        }
+        else
+        {
+	        if(_timer == null || !_timer.IsStart)
+		        _timer = Timer.Start(1, TimeUpdate, 0);
+	        _onlineBtn.gameObject.SetActive(true);
+        }
+        TimeUpdate();
+        
+    }
+    
+     #region 红包方法
+     private void Refresh(object arg1, IEvent arg2)
+     {
+	     if(_cashText!=null)
+	     _cashText.text = Player.Instance.Cash.ToString();
+     }
+    #endregion
+
+	#region online定时
+	private void TimeUpdate()
+	{
+		if (_onlineText == null)
+			return;
+
+		var remainSeconds = (Player.Instance.OnlineTime - Utils.GetTime(DateTime.Now)) / 1000;
+		if (remainSeconds <= 0)
+		{
+			_onlineText.text = "立即领取";
+		}
+		else
+		{
+			float minute = Mathf.Floor(remainSeconds / 60f);			//分
+			float s2 = Mathf.Floor((remainSeconds - minute * 60) / 10);//秒2
+			float s1 = remainSeconds - minute * 60 - s2 * 10;			//秒1
+			_onlineText.text = minute + ":" + s2 + s1;
+		}
+	}
+	#endregion
+     
+    protected override void OnDisable()
+    {
+        base.OnDisable();
+        _btn1.onClick.RemoveAllListeners();
+        _btn2.onClick.RemoveAllListeners();
+        _btn3.onClick.RemoveAllListeners();
+        _btn4.onClick.RemoveAllListeners();
+        _btn5.onClick.RemoveAllListeners();
+        
+        _onlineBtn.onClick.RemoveAllListeners();
+        _taskBtn.onClick.RemoveAllListeners();
+        _cashButton.onClick.RemoveAllListeners();
+        
+        _icon.DOKill();
+        _goldText.DOKill();
+        _btn1.transform.DOKill();
+        _btn2.transform.DOKill();
+        _btn3.transform.DOKill();
+        _btn4.transform.DOKill();
+        _btn5.transform.DOKill();
+        
+        Player.Instance.RemoveListener<PlayerChangeEvent>(Refresh);
+        _timer?.Stop();
+    }
+
+    public override void Show(params object[] parameters)
+    {
+        base.Show(parameters);
+        
+        ConfirmView.Hide();
+        _goldText.text = "x" + parameters[0];
+
+        _btn1.transform.localScale  = _btn2.transform.localScale  = _gold.localScale  = _icon.localScale = Vector3.zero;;
+        _icon.DOScale(Vector3.one,2).SetEase(Ease.InOutBack);
+        _gold.DOScale(Vector3.one,2).SetEase(Ease.InOutBack);
+        _icon.DORotate(new Vector3(0, 0, 360), 2, RotateMode.FastBeyond360).SetEase(Ease.InOutBack);
+        _btn1.transform.DOScale(Vector3.one,2).SetDelay(0.2f).SetEase(Ease.InOutBack);
+        _btn2.transform.DOScale(Vector3.one,2).SetDelay(0.2f).SetEase(Ease.InOutBack).onComplete = () =>
+        {
+            Timer.Start(2, () =>
+            {
+                if(_btn3!=null)
+                    _btn3.gameObject.SetActive(true);
+            });
+        };
+        _btn3.gameObject.SetActive(false);
+        _btn4.transform.localScale = Vector3.zero;
+        _btn5.transform.localScale = Vector3.zero;
+        
+        _onlineBtn.gameObject.SetActive(false);
+        
+        //online/cash/task初始化按钮
+        _cash.gameObject.SetActive(false);
+        _taskBtn.gameObject.SetActive(false);
+        var rectTransform = _onlineBtn.GetComponent<RectTransform>();
+        var pos    		  = rectTransform.anchoredPosition;
+        pos.x				= - rectTransform.sizeDelta.x;
+        rectTransform.anchoredPosition = pos;
+
+        rectTransform = _cash;
+        pos    = rectTransform.anchoredPosition;
+        pos.x  = - rectTransform.sizeDelta.x;
+        rectTransform.anchoredPosition = pos;
+
+        rectTransform = _taskBtn.GetComponent<RectTransform>();
+        pos    = rectTransform.anchoredPosition;
+        pos.x  =  rectTransform.sizeDelta.x;
+        rectTransform.anchoredPosition = pos;
+    }
+}

@@ -1,0 +1,15 @@
+/*
+ * Contract ViewBase implements: bind a BaseMonoBehaviour first, then show with arguments or hide.
+ */
+using UnityEngine;
+
+/// <summary>
+/// View接口
+/// </summary>
+public interface IViewBase
+{
+    void Show(params object[] parameters);
+    void Hide(bool destory);
+
+    void InitUIMono(BaseMonoBehaviour uiMono);
+}
