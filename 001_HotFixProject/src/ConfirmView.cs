@@ -9,7 +9,7 @@ public class ConfirmView : ViewBase
     protected Button closeBtn;
     protected System.Action okAction;
     protected System.Action cancelAction;
-    public static void ShowMsg(string msg, System.Action okAction, System.Action cancelAction)
+    public static void ShowMsg(string msg, System.Action okAction, System.Action cancelAction = null)
     {
         ViewMgr.Instance.OpenView<ConfirmView>(msg, okAction, cancelAction);
     }

@@ -64,7 +64,7 @@ public class ExchangeView : ViewBase
             //加载碎片
             foreach (JsonData exchangeChip in data)
             {
-                GameObject go = Instantiate(_item, _grid.transform);
+                GameObject go = GameObject.Instantiate(_item, _grid.transform);
                 ExchangeDataItem item = new ExchangeDataItem(exchangeChip);
                 _list.Add(new ExchangeItem(go,item));
             }

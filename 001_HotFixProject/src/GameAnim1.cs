@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DalroRen.Script.UI;
 using DG.Tweening;
 using UnityEngine;
 

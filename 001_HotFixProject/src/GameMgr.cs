@@ -2,7 +2,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using HotFix_Project;
-using HotFix_Project.Scripts.UI;
 using UnityEngine;
 
 public class GameMgr
@@ -77,7 +76,7 @@ public class GameMgr
         Game.Clear();
     }
 
-    public void Login(WXUser user)
+    public void Login(WXUser user = null)
     {
         string did = SystemInfo.deviceUniqueIdentifier;
         Request.Login(new LoginRequestData

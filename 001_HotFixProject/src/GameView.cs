@@ -1,6 +1,5 @@
 using System;
 using DalroRen.Script;
-using DalroRen.Script.DataCenter;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
@@ -372,7 +371,7 @@ public class GameView : ViewBase
     {
         if (_onlineText == null)
             return;
-        long time = (Player.Instance.OnlineTime - DateTime.Now.GetTime()) / 1000;
+        long time = (Player.Instance.OnlineTime - Utils.GetTime(DateTime.Now)) / 1000;
         if (time <= 0)
         {
             _onlineText.text = "立即领取";

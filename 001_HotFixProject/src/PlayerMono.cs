@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DalroRen.Script.UI;
 using DG.Tweening;
 using UnityEngine;
 

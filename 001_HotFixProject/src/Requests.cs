@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
-using Game.Audio;
-using Game.UI;
 using LitJson;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -94,7 +92,7 @@ public class Request
         }, delegate (JsonData data) { if (fail != null) fail(data); }, true, false);
     }
 
-    public static void ReceivePower(Action success, Action fail)
+    public static void ReceivePower(Action success = null, Action fail = null)
     {
         Post(NetConfig.ReceivePower, null, delegate (JsonData data)
         {
@@ -190,7 +188,7 @@ public class Request
         }, delegate { if (fail != null) fail(); });
     }
 
-    public static void TaskList(Action<JsonData> success, Action<JsonData> fail)
+    public static void TaskList(Action<JsonData> success, Action<JsonData> fail = null)
     {
         Post(NetConfig.TaskList, null, delegate (JsonData result)
         {
@@ -382,7 +380,7 @@ public class Request
             PlayTime = playTime,
             ProcTime = procTime,
             FinalTime = finalTime,
-            Status = status,
+            State = status,
         };
     }
 

@@ -21,7 +21,7 @@ public class UIAnimKit
         Other
     }
 
-    public static void GoodsAwardAnim(RectTransform src, GoodsType type, bool multi, Action action, bool useSrc = true)
+    public static void GoodsAwardAnim(RectTransform src, GoodsType type, bool multi, Action action = null, bool useSrc = true)
     {
         if (src == null) return;
         RectTransform dest = null;

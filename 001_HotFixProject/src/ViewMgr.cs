@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DalroRen.Script.UIScripts;
 using UnityEngine;
 using UnityEngine.UI;
 

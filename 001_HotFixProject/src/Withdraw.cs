@@ -52,7 +52,17 @@ public class WithdrawStatus
     /// </summary>
     public string FinalTime;
     /// <summary>
-    /// 提现状态 0打款中 1提现成功 2提现失败  3等待打款
+    /// 提现状态 0打款中 1提现成功 2提现失败  3等待打款 4待审核 5审核拒绝
     /// </summary>
-    public int Status;
+    public int State;
+
+    public enum Status
+    {
+        Paying,
+        Payed,
+        PayError,
+        Audited,
+        Auditing,
+        AuditForbid
+    }
 }

@@ -67,7 +67,7 @@ public class WithdrawHistoryView : ViewBase
             int index = i;
             WithdrawStatus item = statuses[i];
             Record recordItem = new Record(go);
-            recordItem.SetData(item.Money, item.PlayTime, GetStatusString(item.Status));
+            recordItem.SetData(item.Money, item.PlayTime, GetStatusString(item.State));
             recordItem.onClick = () =>
              {
                  OnRecordClick(index);

@@ -42,8 +42,8 @@ public class WithdrawInfoView : ViewBase
             // Money is in hundredths, so 2000 reads as 20 in the submission text.
             startItem.SetData(status.PlayTime, string.Format("{0}元提现申请已提交", status.Money / 100.0f));
             startItem.SetNext();
-            stateItem.SetData(status.ProcTime, WithdrawHistoryView.GetStatusString(status.Status));
-            if (status.Status == (int)WithdrawStatus.Status.Payed)
+            stateItem.SetData(status.ProcTime, WithdrawHistoryView.GetStatusString(status.State));
+            if (status.State == (int)WithdrawStatus.Status.Payed)
             {
                 stateItem.SetNext();
                 endItem.SetData(status.FinalTime, string.Format("{0}元发放至您的微信，注意查收", status.Money / 100.0f));

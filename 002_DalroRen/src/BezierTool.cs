@@ -63,9 +63,9 @@ public static class BezierTool
     {
         // fixPath is refilled for every t because FixPath shrinks it in place.
         fixPath.Clear();
-        foreach(var p in pos)
+        foreach(var point in pos)
         {
-            fixPath.Add(p);
+            fixPath.Add(point);
         }
         FixPath(t);
         //p = (p1 - p0) * t + p0;

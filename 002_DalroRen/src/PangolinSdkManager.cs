@@ -263,13 +263,13 @@ public sealed class ShareAd : MonoBehaviour
     /// </summary>
     public static void TrackBeginPage(string pageName)
     {
-        MtaService.TrackBeginPage(pageName);
+        MtaSdkMananger.TrackBeginPage(pageName);
         Umeng.Analytics.PageBegin(pageName);
     }
 
     public static void TrackEndPage(string pageName)
     {
-        MtaService.TrackEndPage(pageName);
+        MtaSdkMananger.TrackEndPage(pageName);
         Umeng.Analytics.PageEnd(pageName);
     }
 

@@ -69,7 +69,7 @@ namespace DalroRen.Script.Update
             Action checkVersionAction = () => {
                 //查询版本信息
                 CheckVersion.Instance.Check(this, (CheckVersion.CheckState state) => {
-                    if (CheckVersion.CheckState.ServerConnectFailed == state)
+                    if (CheckVersion.CheckState.Fail == state)
                     {
                         TryShowMsg("获取配置失败，请检查您的网络");
                     }
