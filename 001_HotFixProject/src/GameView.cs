@@ -319,7 +319,7 @@ public class GameView : ViewBase
 
     private void UICloseHandle(object o, IEvent e)
     {
-        var eve = (UIOpenEvent) e;
+        var eve = (UICloseEvent) e;
         BtnTween(false, eve.ui.GetType());
     }
 

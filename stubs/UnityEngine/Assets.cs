@@ -374,6 +374,7 @@ namespace UnityEngine
         static readonly JsonSerializerOptions options = new JsonSerializerOptions
         {
             IncludeFields = true,
+            Converters = { new TextConverter() },
             TypeInfoResolver = new DefaultJsonTypeInfoResolver
             {
                 Modifiers =
@@ -421,6 +422,13 @@ namespace UnityEngine
                     f.SetValue(objectToOverwrite, p.Value.Deserialize(f.FieldType, options));
                 }
             }
+        }
+
+        // As Unity's serializer does, a JSON number or boolean read into a string field gives its text.
+        sealed class TextConverter : System.Text.Json.Serialization.JsonConverter<string>
+        {
+            public override string Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o) => r.TokenType is JsonTokenType.Number or JsonTokenType.True or JsonTokenType.False ? Encoding.UTF8.GetString(r.ValueSpan) : r.GetString();
+            public override void Write(Utf8JsonWriter w, string v, JsonSerializerOptions o) => w.WriteStringValue(v);
         }
     }
 }
