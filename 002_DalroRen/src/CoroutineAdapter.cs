@@ -96,10 +96,5 @@ public class CoroutineAdapter : CrossBindingAdaptor
             if (mDisposeMethod != null)
                 appdomain.Invoke(mDisposeMethod, instance, null);
         }
-
-        public override string ToString()
-        {
-            return instance.ToString();
-        }
     }
 }

@@ -83,17 +83,5 @@ public class MonoBehaviourAdapter : CrossBindingAdaptor
         void LateUpdate() { Forward("LateUpdate"); }
         void OnDisable() { Forward("OnDisable"); }
         void OnDestroy() { Forward("OnDestroy"); }
-
-        public override string ToString()
-        {
-            IMethod m = appdomain.ObjectType.GetMethod("ToString", 0);
-            m = instance.Type.GetVirtualMethod(m);
-            if (m == null || m is ILMethod)
-            {
-                return instance.ToString();
-            }
-            else
-                return instance.Type.FullName;
-        }
     }
 }
