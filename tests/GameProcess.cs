@@ -125,9 +125,9 @@ public sealed class GameProcess : IDisposable
     public string Url { get; private set; }
     public string Root { get; private set; }
 
-    public static GameProcess Server(string root)
+    public static GameProcess Server(string root, params string[] options)
     {
-        var p = new GameProcess(Dll("Server"), null, "--root", Path.Combine(root, "server"), "--port", "0");
+        var p = new GameProcess(Dll("Server"), null, new[] { "--root", Path.Combine(root, "server"), "--port", "0" }.Concat(options).ToArray());
         string line = p.WaitFor("listening on ", 30).Split('\n').First(l => l.StartsWith("listening on "));
         p.Url = line.Substring("listening on ".Length).Trim();
         p.Root = Path.Combine(root, "server");

@@ -628,7 +628,7 @@ public class DailyTaskView : ViewBase
         {
             _time.gameObject.SetActive(model.taskType == TaskType.SPECIALTASK && model.taskState == TaskState.TOCONTINUE);
             DateTime now = Utils.GetTime(model.taskTimeLimit);
-            _startTime = (int)((Utils.GetTime(now) - Utils.GetTime(DateTime.Now)) / 1000);
+            _startTime = (int)((Utils.GetTime(now) - Utils.GetTime(DateTime.UtcNow.AddHours(8))) / 1000);
             SetTimeStr(_startTime);
         }
         public void ElapsedTime()

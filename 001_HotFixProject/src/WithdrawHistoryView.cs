@@ -79,7 +79,7 @@ public class WithdrawHistoryView : ViewBase
     private void OnRecordClick(int index)
     {
         WithdrawStatus withdrawStatus = withdrawStatuses[index];
-        ViewMgr.Instance.OpenView<WithdrawInfoView>(withdrawStatus.MerchId);
+        ViewMgr.Instance.OpenView<WithdrawInfoView>((int)withdrawStatus.MerchId);
     }
 
     private void OnCloseClick()
