@@ -73,6 +73,8 @@ public class ScreenEngineTests
             GameConfig.Instance.Load();
             GameMgr.Instance.Login(null);
             Until(() => GameView.Instance != null, "the main screen");
+            // H4: the sign-in badge shows while today's sign-in is still open.
+            Assert.NotNull(Ui("BaseLayer/gameview(Clone)/buttonParent/signBtn/has"));
 
             // H15: the main screen plays the background music; the spinner shows while a request is out.
             AudioSource bgm = GameObject.Find("SoundMgr").GetComponents<AudioSource>()[0];

@@ -38,6 +38,7 @@ public class Request
             if (user["signTime"] != null)
                 signTime = DateTime.Parse(user["signTime"].ToString()).ToString("yyyy-MM-dd");
             string now = DateTime.Now.ToString("yyyy-MM-dd");
+            Player.Instance.CanSign = signTime != now;
             Player.Instance.AwardTask = bool.Parse(result["isTask"].ToString());
             Player.Instance.ShuiGuojiAward = bool.Parse(result["isAward"].ToString());
             GetOnlineAward(null, null);
