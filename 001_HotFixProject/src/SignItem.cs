@@ -1,5 +1,5 @@
 /// <summary>
-/// 签到的一天：奖励类型(0金币 1现金)、数量、看视频的倍数
+/// 签到的一天：奖励类型(同 UIAnimKit.GoodsType：0金币 1现金 2体力)、数量、看视频的方式
 /// </summary>
 public class SignItem
 {
