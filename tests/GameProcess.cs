@@ -91,6 +91,24 @@ public sealed class GameProcess : IDisposable
     public static HttpListener FilesOnly(string root, out string url)
     {
         url = DeadUrl();
+        return Listen(url, c =>
+        {
+            string path = c.Request.Url.AbsolutePath, file = Path.Combine(root, "server", path.TrimStart('/'));
+            if (path.StartsWith("/ttcg_app/") && File.Exists(file))
+            {
+                c.Response.OutputStream.Write(File.ReadAllBytes(file));
+            }
+            else
+            {
+                c.Response.StatusCode = 503;
+            }
+            c.Response.Close();
+        });
+    }
+
+    // Listens at url and hands each request to handle on a background thread, until the listener is closed.
+    public static HttpListener Listen(string url, Action<HttpListenerContext> handle)
+    {
         var l = new HttpListener();
         l.Prefixes.Add(url + "/");
         l.Start();
@@ -107,16 +125,7 @@ public sealed class GameProcess : IDisposable
                 {
                     return;
                 }
-                string path = c.Request.Url.AbsolutePath, file = Path.Combine(root, "server", path.TrimStart('/'));
-                if (path.StartsWith("/ttcg_app/") && File.Exists(file))
-                {
-                    c.Response.OutputStream.Write(File.ReadAllBytes(file));
-                }
-                else
-                {
-                    c.Response.StatusCode = 503;
-                }
-                c.Response.Close();
+                handle(c);
             }
         }) { IsBackground = true }.Start();
         return l;

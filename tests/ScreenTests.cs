@@ -115,29 +115,12 @@ sealed class Relay : IDisposable
     public readonly string Url = GameProcess.DeadUrl();
     public readonly ConcurrentQueue<(string Path, string Body)> Posted = new ConcurrentQueue<(string, string)>();
     public volatile bool Down;
-    readonly HttpListener listener = new HttpListener();
+    readonly HttpListener listener;
     readonly HttpClient http = new HttpClient();
 
     public Relay(string target)
     {
-        listener.Prefixes.Add(Url + "/");
-        listener.Start();
-        new Thread(() =>
-        {
-            while (true)
-            {
-                HttpListenerContext c;
-                try
-                {
-                    c = listener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Forward(c, target));
-            }
-        }) { IsBackground = true }.Start();
+        listener = GameProcess.Listen(Url, c => ThreadPool.QueueUserWorkItem(_ => Forward(c, target)));
     }
 
     void Forward(HttpListenerContext c, string target)
