@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using DalroRen.Script.Update;
 using UnityEngine;
 
 namespace Player
@@ -17,8 +18,7 @@ namespace Player
     static class Pack
     {
         const string AssetInfoBundle = "b224ce71f5bbd2eae890588ac04d5a47.u3d";
-        const string VersionBundle = "a33439245b768993ec98b468472508d0.u3d";
-        const string UpdateHost = "http://oss.update-host.example/ttcg_app";
+        const string DownloadPage = "http://oss.update-host.example/ttcg_app/download/index.html";
         // Fixed entry times: an unchanged asset gives a byte-identical bundle on every pack (the hot update compares MD5s).
         static readonly DateTimeOffset Stamp = new DateTimeOffset(2020, 1, 1, 0, 0, 0, TimeSpan.Zero);
 
@@ -60,7 +60,7 @@ namespace Player
             var info = new JsonObject { ["m_Script"] = "AssetInfo", ["InfoList"] = index, ["LastChangeTime"] = latest.ToString("yyyy/M/d H:mm") };
             bundles[AssetInfoBundle] = Zip(("AssetInfo.asset", Encoding.UTF8.GetBytes(info.ToJsonString())));
             var ver = new JsonObject { ["m_Script"] = "VersionConfig", ["Code1"] = code[0], ["Code2"] = code[1], ["Code3"] = code[2] };
-            bundles[VersionBundle] = Zip(("VersionConfig.asset", Encoding.UTF8.GetBytes(ver.ToJsonString())));
+            bundles[UpdateSetting.Instance.VersionFileName] = Zip(("VersionConfig.asset", Encoding.UTF8.GetBytes(ver.ToJsonString())));
             var manifest = new JsonObject();
             foreach (var b in bundles)
             {
@@ -83,8 +83,9 @@ namespace Player
             var vj = new JsonObject
             {
                 ["version"] = version,
-                ["ExamineUrl"] = UpdateHost + "/update/" + platform,
-                ["download"] = UpdateHost + "/download/index.html",
+                // The audit root is the client's own update root (ttcg_app/update/<platform>).
+                ["ExamineUrl"] = UpdateSetting.Instance.BackupResServerRoot,
+                ["download"] = DownloadPage,
             };
             File.WriteAllText(Path.Combine(Fresh(Path.Combine(app, "update", "config", platform)), "version.json"), vj.ToJsonString());
             CopyTree(Path.Combine(assets, "music"), Fresh(Path.Combine(app, "music")));
