@@ -126,7 +126,7 @@ public class BootTests
         {
             first.Poll("btn2 [button]");
             first.Send("tap btn2");
-            first.WaitFor("/red/home");
+            first.Poll("gameview(Clone)"); // opened after the login saved the device code
         }
         using var second = GameProcess.Player(data, server.Url);
         string log = second.Poll("gameview(Clone)");
