@@ -108,12 +108,13 @@ sealed class Session : Account, IDisposable
     public void Dispose() => P?.Dispose();
 }
 
-// Stands between the game and the server stand-in: forwards every request and keeps what was posted; while Down, it drops
+// Stands between the game and the server stand-in: forwards every request and keeps each path and what was posted; while Down, it drops
 // each answer half way (the device's network failing).
 sealed class Relay : IDisposable
 {
     public readonly string Url = GameProcess.DeadUrl();
     public readonly ConcurrentQueue<(string Path, string Body)> Posted = new ConcurrentQueue<(string, string)>();
+    public readonly ConcurrentQueue<string> Paths = new ConcurrentQueue<string>();
     public volatile bool Down;
     readonly HttpListener listener;
     readonly HttpClient http = new HttpClient();
@@ -134,6 +135,7 @@ sealed class Relay : IDisposable
             c.Response.Abort();
             return;
         }
+        Paths.Enqueue(c.Request.Url.AbsolutePath);
         string body = new StreamReader(c.Request.InputStream).ReadToEnd();
         var m = new HttpRequestMessage(new HttpMethod(c.Request.HttpMethod), target + c.Request.RawUrl);
         if (c.Request.HttpMethod == "POST")
@@ -367,6 +369,17 @@ public class ScreenTests
         Assert.Contains("距离下次碎片刷新时间：", exchange);
     }
 
+    // Once a countdown text shows, two readings 2.5 s apart differ (the first after the timer's first tick).
+    static void Ticks(Session s, string pattern)
+    {
+        s.Expect(() => Regex.IsMatch(s.After(), pattern), "a countdown");
+        Thread.Sleep(1500);
+        string first = Regex.Match(s.After(), pattern).Groups[1].Value;
+        Thread.Sleep(2500);
+        string second = Regex.Match(s.After(), pattern).Groups[1].Value;
+        Assert.True(second != "" && second != first, first + " then " + second);
+    }
+
     [Fact]
     public void H12_OnlineReward_ClaimedWithAVideoWhenDue_EarlyClaimShowsTheWait()
     {
@@ -377,8 +390,11 @@ public class ScreenTests
         s.Tap("onlineview(Clone)/btn2");
         s.Expect(() => s.Gold == 200, "the doubled online reward");
         s.Gone("onlineview");
+        // The countdown to the next reward ticks on the main screen and in the online view.
+        Ticks(s, "onlineBtn \\[button\\]\n\\s*text \"(\\d+:\\d\\d)\"");
         s.Tap("gameview(Clone)/onlineBtn");
         s.Until("text \"+200\"");
+        Ticks(s, "\n\\s*time \"(\\d+:\\d\\d)\"");
         s.Tap("onlineview(Clone)/btn1");
         Assert.Matches(new Regex("4:[0-5][0-9]后，才能领取哦"), s.Until("后，才能领取哦"));
         Assert.Equal(0, s.Cash);

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Threading;
 using com.callalio.unityproject;
 using com.tencent.mta;
 using JPush;
@@ -34,10 +36,14 @@ public class SdkJobTests
             Assert.Contains("\"weixin\":\"" + user["openid"] + "\"", p.Output);
             p.Poll("text \"" + user["nickname"] + "\"");
         }
-        using var again = GameProcess.Player(data, server.Url);
+        // A later start reaches the server on another port; the saved head image is still fetched.
+        using var relay = new Relay(server.Url);
+        using var again = GameProcess.Player(data, relay.Url);
         string log = again.Poll("text \"" + user["nickname"] + "\"");
         Assert.Contains("\"weixin\":\"" + user["openid"] + "\"", log);
         Assert.DoesNotContain("loginview", log);
+        for (var sw = Stopwatch.StartNew(); !relay.Paths.Contains("/wx/head/" + user["openid"] + ".png"); Thread.Sleep(200))
+            Assert.True(sw.Elapsed.TotalSeconds < 15, "head image not fetched: " + string.Join(", ", relay.Paths));
     }
 
     [Fact]
@@ -99,6 +105,8 @@ public class SdkJobTests
         string[] expected =
         {
             "Unity ShareAd InitSdk\n", "Umeng StartWithAppKeyAndChannelId(" + config["Umeng_AppKey"] + ", " + config["channels"][0]["ChannelName"] + ")\n",
+            "MTA InitMtaSdk(" + config["Mta_Appkey"] + ", " + config["channels"][0]["ChannelName"] + ", " + (bool)config["DebugEnable"] + ")\n",
+            "Pangolin Init(" + config["Pangolin_AppKey"] + ", " + config["Pangolin_AppName"] + ", " + (bool)config["DebugEnable"] + ")\n",
             "JPush Init JPushManager\n", "Umeng onPause()\n", "Umeng onResume()\n", "Umeng onKillProcess()\n",
         };
         int at = 0;

@@ -226,7 +226,7 @@ public class GameView : ViewBase
         else
         {
             if (_timer == null || !_timer.IsStart)
-                _timer = Timer.Start(1, TimeUpdate);
+                _timer = Timer.Start(1, TimeUpdate, 0);
             _onlineBtn.gameObject.SetActive(true);
             TimeUpdate();
         }

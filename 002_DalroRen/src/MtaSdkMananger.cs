@@ -13,6 +13,8 @@ public class MtaSdkMananger
 
     public static void Init(string AppKey, string channel, bool debugEanble)
     {
+        // One object[]: loose arguments would pick the (className, funcName, args) overload.
+        Unity2Android.Unity2AndroidAction(MtaManagerInitFunc, new object[] { AppKey, channel, debugEanble });
     }
 
     /// <summary>

@@ -32,6 +32,7 @@ public static class PangolinSdkManager {
     
     public static void Init(string appKey, string appName, bool debugEnable)
     {
+        PangolinSdkManager.GetMgrInstance().Call("Init", appKey, appName, debugEnable);
     }
 
     //video

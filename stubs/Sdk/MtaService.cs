@@ -12,7 +12,7 @@ namespace com.tencent.mta
         /// <summary>The properties "configured on the platform"; tests or the host set them.</summary>
         public static readonly Dictionary<string, string> CustomProperties = new Dictionary<string, string>();
 
-        static void Record(string call)
+        internal static void Record(string call)
         {
             lock (Calls)
                 Calls.Add(call);

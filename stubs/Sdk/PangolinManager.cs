@@ -1,5 +1,5 @@
 // Stand-in for the Android ad manager class (com.callalio.unityproject.PangolinManager) wrapping the
-// Pangolin ad SDK (stubs/Sdk): loads and shows reward video, banner, info stream, interaction and
+// Pangolin ad SDK (stubs/Sdk): starts it (logged), loads and shows reward video, banner, info stream, interaction and
 // splash ads, answering through the caller's AndroidJavaProxy handler on later frames. An empty slot
 // id fails with onError.
 using System;
@@ -53,6 +53,12 @@ namespace com.callalio.unityproject
                 return true;
             Later(proxy, Step("onError", ErrorEmptySlot, "ad slot id is empty"));
             return false;
+        }
+
+        /// <summary>Starts the ad SDK (PangolinSdkManager.Init).</summary>
+        public void Init(string appKey, string appName, bool debugEnable)
+        {
+            Debug.Log("Pangolin Init(" + appKey + ", " + appName + ", " + debugEnable + ")");
         }
 
         // reward video

@@ -24,6 +24,12 @@ namespace com.unity3d.player
     /// <summary>The game's activity: the methods Unity2Android calls by name.</summary>
     public class UnityPlayerActivity
     {
+        /// <summary>Starts the MTA SDK (MtaSdkMananger.Init).</summary>
+        public void InitMtaSdk(string appKey, string channel, bool debugEnable)
+        {
+            com.tencent.mta.MtaService.Record("InitMtaSdk(" + appKey + ", " + channel + ", " + debugEnable + ")");
+        }
+
         /// <summary>Asks WeChat for authorisation; the user agrees and WXAPI.onCode gets a fresh code.</summary>
         public void WXReqLogin()
         {

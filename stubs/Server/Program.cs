@@ -100,7 +100,7 @@ static class Program
             {
                 ["openid"] = openid, ["nickname"] = "微信用户" + openid.Substring(openid.Length - 4), ["sex"] = 0,
                 ["province"] = "", ["city"] = "", ["country"] = "CN", ["privilege"] = new JsonArray(),
-                ["headimgurl"] = $"http://127.0.0.1:{r.HttpContext.Connection.LocalPort}/wx/head/{openid}.png",
+                ["headimgurl"] = $"https://wx-head.example/wx/head/{openid}.png",
                 ["unionid"] = "u" + openid.Substring(1),
             });
         });
