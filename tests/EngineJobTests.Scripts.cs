@@ -151,21 +151,25 @@ public partial class EngineJobTests
     }
 
     [Fact]
-    public void ABManagerAdapterHandsOutTheManagerAndForwardsLoad()
+    public void ABManagerAdapterBindsEachScriptObjectAndForwardsLoad()
     {
         FrameDriver.Init(GameProcess.NewTemp("m11"));
         var domain = new AppDomain();
         domain.LoadedAssemblies.Add(typeof(EngineJobTests).Assembly);
         Type adapterType = typeof(ABManager).Assembly.GetType("ABManagerAdapter");
         var adapter = (CrossBindingAdaptor)Activator.CreateInstance(adapterType, true);
-        Assert.Same(ABManager.Instance, adapter.CreateCLRInstance(domain, null));
+        var script = new ScriptLoader();
+        var instance = new ILTypeInstance((ILType)domain.GetType(typeof(ScriptLoader)), script);
+        var bound = (ABManager)adapter.CreateCLRInstance(domain, instance);
+        Assert.NotSame(ABManager.Instance, bound);
+        Assert.NotSame(bound, adapter.CreateCLRInstance(domain, instance));
+        Assert.Same(instance, ((CrossBindingAdaptorType)bound).ILInstance);
 
         Type adaptorType = adapterType.GetNestedType("Adaptor");
-        MethodInfo load = adaptorType.GetMethod("Load");
-        var script = new ScriptLoader();
+        MethodInfo load = adaptorType.GetMethod("Load", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
         int done = 0;
         var args = new object[] { "ui.u3d", new OnLoadComplate(a => done++), null, LoadMode.Async };
-        load.Invoke(Activator.CreateInstance(adaptorType, domain, new ILTypeInstance((ILType)domain.GetType(typeof(ScriptLoader)), script)), args);
+        load.Invoke(bound, args);
         load.Invoke(Activator.CreateInstance(adaptorType), args);
         Assert.Equal("ui.u3d|Async", script.Last);
         Assert.Equal(1, done);

@@ -124,11 +124,13 @@ public partial class EngineJobTests
             Assert.False(goneCalled);
             Assert.Throws<NullReferenceException>(() => ResLoader.Instance.Load("ui/none.prefab", o => { }));
 
-            // Async: later frames, dependencies first; two loads of one bundle share it; the Resources fallback is async too.
+            // Async: later frames, dependencies first; two loads of one bundle share it; the Resources fallback is async too;
+            // a scene change meanwhile does not stop them.
             ResLoader.Instance.Load("config/a.json", o => cfg2 = o, null, LoadMode.Async);
             ResLoader.Instance.Load("tips/hint", o => hintAsync = o, null, LoadMode.Async);
             ABManager.Instance.Load("logo", a => a.ASyncLoadAsset(o => logo = o));
             Assert.True(cfg1 == null && hintAsync == null && logo == null);
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
             Assert.True(Run(() => cfg1 != null && cfg2 != null && hintAsync != null && logo != null));
             Assert.Same(cfg1, cfg2);
             Assert.Equal(1, Agent("shared.u3d").m_CurRefCount);

@@ -160,6 +160,19 @@ public class SdkJobTestsEngine
         Until(() => completed == true);
         Assert.Equal(shows + 2, android.RewardShows);
 
+        // Two loads overlap and the first fails: the second's ad is still loaded and later loads reach it.
+        Channel channel = ShareConfig.Instance.CurrentChannel;
+        string slot = channel.RewardAdCodeId;
+        channel.RewardAdCodeId = "";
+        ShareAd.LoadRewardAd(b => loaded = b, null);
+        channel.RewardAdCodeId = slot;
+        bool second = false;
+        ShareAd.LoadRewardAd(b => second = b, null);
+        Until(() => loaded == false && second);
+        completed = null;
+        ShareAd.LoadAutoShowRewardAd(null, b => completed = b);
+        Until(() => completed == true);
+
         bool banner = false;
         ShareAd.LoadAutoShowBanner(b => banner = b);
         Until(() => banner);
@@ -180,6 +193,33 @@ public class SdkJobTestsEngine
         ShareAd.ShowSplashAd(b => splash = b, () => closed = true, 3);
         Until(() => closed);
         Assert.True(splash);
+    }
+
+    [Fact]
+    public void M6_FailedTokenExchange_AsksForNoUserInfo()
+    {
+        Engine();
+        var paths = new List<string>();
+        string url = GameProcess.DeadUrl(), redirect = Environment.GetEnvironmentVariable("UNITY_NET_REDIRECT");
+        using var wechat = GameProcess.Listen(url, c =>
+        {
+            lock (paths) paths.Add(c.Request.Url.AbsolutePath);
+            c.Response.StatusCode = 500;
+            c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{}"));
+            c.Response.Close();
+        });
+        Environment.SetEnvironmentVariable("UNITY_NET_REDIRECT", url);
+        try
+        {
+            typeof(WXAPI).GetMethod("onCode", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(WXAPI.Instance, new object[] { "code" });
+            for (int i = 0; i < 100; i++, Thread.Sleep(5))
+                FrameDriver.Step(0.02f);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UNITY_NET_REDIRECT", redirect);
+        }
+        lock (paths) Assert.Equal(new[] { "/sns/oauth2/access_token" }, paths);
     }
 
     [Fact]
@@ -208,7 +248,7 @@ public class SdkJobTestsEngine
         Assert.Equal(new[]
         {
             "TrackBeginPage(Shop)", "TrackEndPage(Shop)", "TrackCustomKVEvent(Click, {song=7})", "TrackCustomBeginKVEvent(Load, {song=7})",
-            "TrackCustomEndKVEvent(Load, {song=7})", "TrackCustomBeginKVEvent(Start_3, {})", "TrackCustomEndKVEvent(End_3, {})",
+            "TrackCustomEndKVEvent(Load, {song=7})", "TrackCustomBeginKVEvent(Start_3, {})", "TrackCustomEndKVEvent(Start_3, {})",
             "TrackCustomKVEvent(UpdataLevel, {Level=4})", "TrackCustomKVEvent(Purchase, {content_id=gift, payment_channel=wxpay, content_num=2, currenc_amount=600})",
             "TrackCustomKVEvent(register, {Channel=weixin})", "GetCustomProperty(ad_rate) = 0.5",
         }, MtaService.Calls.Skip(mta));

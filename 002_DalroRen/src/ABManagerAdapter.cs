@@ -1,9 +1,8 @@
 /*
  * Lets interpreted script code inherit from ABManager across the interpreter boundary. The adaptor
- * reports ABManager as the CLR base type and itself as the adaptor type. CreateCLRInstance builds
- * no wrapper per script object and always hands back the shared ABManager singleton. The nested
- * Adaptor forwards Load calls to the script type's own Load method, which it looks up once and
- * caches.
+ * reports ABManager as the CLR base type and the nested Adaptor as the adaptor type. CreateCLRInstance
+ * builds one Adaptor per script object, bound to it. The nested Adaptor forwards Load calls to the
+ * script type's own Load method, which it looks up once and caches.
  */
 using System;
 using System.Reflection;
@@ -28,20 +27,16 @@ internal class ABManagerAdapter : CrossBindingAdaptor
     {
         get
         {
-            return typeof(ABManagerAdapter);
+            return typeof(Adaptor);
         }
     }
 
-    /// <summary>
-    /// Ignores both arguments, so every script instance maps to the same CLR object and nothing
-    /// links it back to the script instance.
-    /// </summary>
     public override object CreateCLRInstance(ILRuntime.Runtime.Enviorment.AppDomain appdomain, ILTypeInstance instance)
     {
-        return Singleton<ABManager>.Instance;
+        return new Adaptor(appdomain, instance);
     }
 
-    public class Adaptor : CrossBindingAdaptorType
+    public class Adaptor : ABManager, CrossBindingAdaptorType
     {
         ILTypeInstance instance;
         ILRuntime.Runtime.Enviorment.AppDomain appdomain;

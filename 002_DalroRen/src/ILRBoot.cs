@@ -97,14 +97,14 @@ public sealed class ILRBoot : MonoSingleton<ILRBoot>
         {
             // Wraps the raw bytes in streams held on fields, so they can be closed later in
             // OnDestroy.
-            fs = new MemoryStream(DLL);
             if (PDB != null)
                 p = new MemoryStream(PDB);
 
-            // A failed load is logged and returns before any registration, so the entry point
-            // never runs.
+            // A failed load (no DLL bytes included) is logged and returns before any registration,
+            // so the entry point never runs.
             try
             {
+                fs = new MemoryStream(DLL);
                 appdomain.LoadAssembly(fs, p, new PdbReaderProvider());
             }
             catch (Exception e)

@@ -30,7 +30,10 @@ public class JillionSdkManager
 
     public static void Init(int appKey, string appName, string channel)
     {
-#if !UNITY_EDITOR && UNITY_IOS
+#if UNITY_ANDROID && !UNITY_EDITOR
+        jillionManagerClass = new AndroidJavaClass("com.callalio.unityproject.JillionManager");
+        jillionManagerClass.CallStatic(JillionInitFunc, Unity2Android.UnityPlayerActive, appKey.ToString(), appName, channel);
+#elif !UNITY_EDITOR && UNITY_IOS
         _InitBD(appKey.ToString(), appName, channel);
 #endif
     }

@@ -1,7 +1,8 @@
 /*
  * Wraps UnityWebRequest in coroutines run on a persistent singleton. Each public method returns at
  * once and delivers its result through a callback after the request finishes. Get and both Post
- * overloads hand the raw request back, so the caller must check its error state. The texture
+ * overloads hand the raw request back, so the caller must check its error state and read it before
+ * returning, as the request is disposed then. The texture
  * helper passes null on a network or HTTP error, and the audio helper skips the callback entirely.
  */
 using System.Collections;
@@ -63,6 +64,7 @@ public class NetMgr : MonoSingleton<NetMgr>
         var uwr = UnityWebRequest.Post(serverURL, lstformData);
         yield return uwr.SendWebRequest();
         actionResult?.Invoke(uwr);
+        uwr.Dispose();
     }
     //自定义表单提交
     IEnumerator _Post2(string url, string bodyJsonString, Action<UnityWebRequest> actionResult)
@@ -77,6 +79,7 @@ public class NetMgr : MonoSingleton<NetMgr>
         request.SetRequestHeader("Content-Type", "application/json");
         yield return request.SendWebRequest();
         actionResult?.Invoke(request);
+        request.Dispose();
     }
     //下载文件
     IEnumerator _DownloadFile(string url, string downloadFilePathAndName, Action<UnityWebRequest> actionResult)
@@ -103,6 +106,7 @@ public class NetMgr : MonoSingleton<NetMgr>
             texture = downloadTexture.texture;
         }
         actionResult?.Invoke(texture);
+        uwr.Dispose();
     }
     IEnumerator _GetAudioClip(string url, Action<AudioClip> actionResult, AudioType audioType = AudioType.MPEG)
     {

@@ -304,14 +304,14 @@ public sealed class ShareAd : MonoBehaviour
     {
         Umeng.GA.StartLevel(levelName);
         // MTA gets a prefixed id with an empty property set. For example, level "3" becomes
-        // "Start_3" here and "End_3" in EndLevel.
+        // "Start_3" here and in EndLevel, so the begin and end pair.
         MtaSdkMananger.TrackCustomBeginKVEvent("Start_" + levelName, new Dictionary<string, string>());
     }
 
     public static void EndLevel(string levelName)
     {
         Umeng.GA.FinishLevel(levelName);
-        MtaSdkMananger.TrackCustomEndKVEvent("End_" + levelName, new Dictionary<string, string>());
+        MtaSdkMananger.TrackCustomEndKVEvent("Start_" + levelName, new Dictionary<string, string>());
     }
 
     //游戏升级
@@ -391,15 +391,15 @@ public sealed class ShareAd : MonoBehaviour
         }
 
         // A second call made before the first load finishes also reaches here, because the flag is
-        // still false, and it replaces _videoAdHandler.
-        _videoAdHandler = new VideoAdHandler();
+        // still false, and it replaces _videoAdHandler; a failure of the replaced one leaves it be.
+        var handler = _videoAdHandler = new VideoAdHandler();
         _videoAdHandler.videoLoadCompleted = (succeed) =>
           {
               if (succeed)
               {
                   _videoLoaded = succeed;
               }
-              else
+              else if (_videoAdHandler == handler)
               {
                   _videoLoaded = false;
                   // Failure drops the handler so that the next LoadRewardAd starts over.
@@ -409,6 +409,8 @@ public sealed class ShareAd : MonoBehaviour
           };
         _videoAdHandler.videoError = () =>
         {
+            if (_videoAdHandler != handler)
+                return;
             _videoLoaded = false;
             _videoAdHandler = null;
         };

@@ -21,7 +21,7 @@ public class VersionConfig : ScriptableObject
 
     public VersionConfig clone()
     {
-        VersionConfig o = new VersionConfig();
+        VersionConfig o = CreateInstance<VersionConfig>();
         o.Code1 = Code1;
         o.Code2 = Code2;
         o.Code3 = Code3;

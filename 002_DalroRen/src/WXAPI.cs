@@ -59,8 +59,11 @@ public class WXAPI : MonoSingleton<WXAPI> {
         yield return new WaitUntil(() => www.isDone == true);
         if (!string.IsNullOrEmpty(www.error)) {
             UnityEngine.Debug.LogError(www.error);
+            www.Dispose();
+            yield break;
         }
         string result = www.text;
+        www.Dispose();
         onAessToken(result);
     }
 

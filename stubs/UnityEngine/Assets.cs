@@ -64,6 +64,8 @@ namespace UnityEngine
             Lifecycle.FindMethod(type, "OnEnable", 0)?.Invoke(o, null);
             return o;
         }
+
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
     }
 
     // Turns a file (bundle entry or Resources file) into an asset by its extension.

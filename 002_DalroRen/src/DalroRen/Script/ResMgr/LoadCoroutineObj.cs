@@ -13,6 +13,7 @@ namespace DalroRen.Script.ResMgr
                     {
                         var go = new GameObject();
                         go.name = "别删我，我只想安安静静做个GO";
+                        DontDestroyOnLoad(go);
                         _instance = go.AddComponent< LoadCoroutineObj>();
                     }
              return _instance;

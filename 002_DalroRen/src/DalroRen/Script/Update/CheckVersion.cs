@@ -102,6 +102,7 @@ namespace DalroRen.Script.Update
             {
                 Debug.LogError("获取远程版本号异常:" + request.error);
                 Debug.LogError(request.url);
+                request.Dispose();
                 callback(false);
                 yield break;
             }
@@ -109,6 +110,7 @@ namespace DalroRen.Script.Update
             var info = JsonUtility.FromJson<VersionInfo>(request.text);
 
             Debug.Log("获取远程审核版本号" + info.version + ":" + request.url);
+            request.Dispose();
 
             string localVersion = GetLocalVersion();
             Debug.Log("获取本地版本号" + localVersion);
