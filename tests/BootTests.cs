@@ -168,13 +168,21 @@ public class BootTests
     [Fact]
     public void H2_GuestLoginWithoutAnswerOffersARetry()
     {
-        var server = GameProcess.Server(Packed);
-        using var p = GameProcess.Player(GameProcess.NewData(), server.Url);
+        using var server = GameProcess.Server(Packed);
+        using var relay = new Relay(server.Url);
+        using var p = GameProcess.Player(GameProcess.NewData(), relay.Url);
         p.Poll("btn2 [button]");
-        server.Dispose();
+        relay.Down = true;
         p.Send("tap btn2");
         p.Poll("网络开了一个小差,是否重试?");
-        p.Send("tap confirmview(Clone)/btn2\nscreen");
-        Assert.DoesNotContain("confirmview", Screens(p.Finish()).Last());
+        p.Send("tap confirmview(Clone)/btn2\nscreen\ncancelled");
+        p.WaitFor("unknown command cancelled");
+        Assert.DoesNotContain("confirmview", Screens(p.Output).Last());
+        // Once the network is back, the retry logs in.
+        p.Send("tap btn2");
+        p.Poll("网络开了一个小差,是否重试?");
+        relay.Down = false;
+        p.Send("tap confirmview(Clone)/btn1");
+        p.Poll("gameview(Clone)");
     }
 }

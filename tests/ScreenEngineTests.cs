@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -46,6 +48,10 @@ public class ScreenEngineTests
     static void ForgetGameMgr() => typeof(GameMgr).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
     static int[] Ints(JsonNode a) => a.AsArray().Select(x => (int)x).ToArray();
+
+    // The daily task list's rows, active or not.
+    static List<Transform> Rows() => Ui("UILayer/dailytaskview(Clone)/ListPanel/DailyTaskList/Viewport/Content").transform
+        .Cast<Transform>().Where(t => t.name.EndsWith("(Clone)")).ToList();
 
     [Fact]
     public void H7_RoundRulesAndResultScreens_H5_UnfinishedVideo_H11_PrizePreview_H15_SpinnerAndMusic()
@@ -97,6 +103,11 @@ public class ScreenEngineTests
             Game.Enter(false);
             Until(() => GameInView.Instance != null, "the round");
             Assert.Equal(0, account.Life);
+            // The end animation runs to its end also when no player on the stage is the player's own.
+            bool ended = false;
+            var stage = Enumerable.Range(1, 3).Select(i => new GameObject("stage_xuanZhong_" + i).transform).ToList();
+            new GameAnim1(new List<PlayerMono>(), new List<string> { "a", "b", "c" }, stage).EndAnim(0, () => ended = true);
+            Until(() => ended, "the end animation");
             // The rules the result screens apply: the result's gold, the level, and compensation's gold at level one.
             Game.GameResult(1, true, 40);
             Game.GameLevel(2);
@@ -117,6 +128,23 @@ public class ScreenEngineTests
             int cash = (int)JsonNode.Parse(relay.Posted.Single(p => p.Path == "/red/game/update/user/cash").Body)["rewardCashNum"];
             Assert.InRange(cash, GameConfig.Instance.gameWinDown, GameConfig.Instance.gameWinUp);
             Assert.Equal((70, cash), (account.Gold, account.Cash));
+
+            // H8: a reloaded list with fewer tasks keeps no stale rows; a row that showed a claimed task shows an open one plainly.
+            ViewMgr.Instance.OpenView<DailyTaskView>();
+            Until(() => Ui("UILayer/dailytaskview(Clone)/ListPanel/DailyTaskList/Viewport/Content") != null && Rows().Count > 1, "the daily tasks");
+            var tasksView = ((IDictionary)typeof(ViewMgr).GetField("_allUiViews", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ViewMgr.Instance)).Values.OfType<DailyTaskView>().Single();
+            Task task = Player.Instance.TaskList.First(t => t.taskType == (int)DailyTaskView.TaskType.DAILYTASK);
+            foreach (int state in new[] { (int)DailyTaskView.TaskState.GETED, (int)DailyTaskView.TaskState.TOCONTINUE })
+            {
+                task.taskState = state;
+                Player.Instance.TaskList = new List<Task> { task };
+                typeof(DailyTaskView).GetMethod("GetModel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tasksView, null);
+                typeof(DailyTaskView).GetMethod("RefreshTaskList", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tasksView, null);
+                FrameDriver.Step(0.05f);
+                Transform row = Assert.Single(Rows());
+                Assert.Equal(state == (int)DailyTaskView.TaskState.GETED, row.Find("GetedBtn").gameObject.activeSelf);
+            }
+            ViewMgr.Instance.CloseView<DailyTaskView>();
 
             // H11: a wheel slot's button previews its prize; confirming a preview draws nothing.
             var slot = new GameObject("slot");

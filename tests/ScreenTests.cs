@@ -433,16 +433,16 @@ public class ScreenTests
         s.Until("抱歉，现金币不够提现！");
 
         // With enough cash (the shop's list brings the balance), the withdrawal goes through to its status.
-        s.Api("/red/game/update/user/cash", "{\"rewardCashNum\":18000}");
+        s.Api("/red/game/update/user/cash", "{\"rewardCashNum\":7000}");
         s.Tap("withdrawview(Clone)/Top/BackBtn", "accountinfoview(Clone)/Content/CloseBtn", "gameview(Clone)/buttonParent/shopBtn");
         s.Until("RefNumText");
         s.Tap("shopview(Clone)/Top/CloseBtn", "gameview(Clone)/cash/button");
-        Assert.Contains("当前现金币:20000", s.Until("所需现金币3000"));
+        Assert.Contains("当前现金币:9000", s.Until("所需现金币3000"));
         s.Tap("withdrawview(Clone)/Down/WithdrawBtn");
         string status = s.Until("0.3元提现申请已提交");
         Assert.Contains("Description \"支付完成\"", status);
         Assert.Contains("0.3元发放至您的微信，注意查收", status);
-        Assert.Equal(17000, s.Cash);
+        Assert.Equal(6000, s.Cash);
 
         // The history's record opens the same status.
         s.Tap("withdrawinfoview(Clone)/Top/BackBtn", "gameview(Clone)/cash/button");
@@ -452,6 +452,14 @@ public class ScreenTests
         s.Tap("Record(Clone)");
         s.Until("withdrawinfoview(Clone)");
         s.Until("0.3元提现申请已提交");
+
+        // The condition met, the balance is checked against the server's current tier (the second), not the first.
+        for (int i = 0; i < 4; i++)
+            s.Round(true);
+        s.Tap("withdrawinfoview(Clone)/Top/BackBtn", "withdrawhistoryview(Clone)/Top/BackBtn", "withdrawview(Clone)/Top/BackBtn", "gameview(Clone)/cash/button");
+        s.Until("可以提现了");
+        s.Tap("withdrawview(Clone)/Down/WithdrawBtn");
+        s.Until("抱歉，现金币不够提现！");
     }
 
     [Fact]

@@ -59,6 +59,15 @@ public class ButtonsView : ViewBase
         });
     }
 
+    protected override void OnDisable()
+    {
+        base.OnDisable();
+        signBtn.onClick.RemoveAllListeners();
+        taskBtn.onClick.RemoveAllListeners();
+        shopBtn.onClick.RemoveAllListeners();
+        shuiGuoJiBtn.onClick.RemoveAllListeners();
+    }
+
     protected void BtnHandle(int index)
     {
         SoundMgr.Instance.PlayBtnClick();
@@ -117,12 +126,14 @@ public class ButtonsView : ViewBase
         RectTransform rect = buttonParent.GetComponent<RectTransform>();
         Vector2 pos = rect.anchoredPosition;
         pos.x = 600;
+        rect.anchoredPosition = pos;
         rect.DOAnchorPosX(-50, 0.5f);
         ShowBtnIndex(index);
     }
 
     public override void Hide(bool destory)
     {
+        curIndex = -1;
 
         RectTransform rect = buttonParent.GetComponent<RectTransform>();
         rect.DOAnchorPosX(600, 0.5f);

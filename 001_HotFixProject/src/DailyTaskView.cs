@@ -280,21 +280,21 @@ public class DailyTaskView : ViewBase
 
         _dailyModelList.Sort((t1, t2) =>
         {
-            if (t1.taskState == TaskState.TOGET || t2.taskState == TaskState.TOGET)
+            if ((t1.taskState == TaskState.TOGET) != (t2.taskState == TaskState.TOGET))
                 return t1.taskState == TaskState.TOGET ? -1 : 1;
             else
                 return t1.taskState - t2.taskState;
         });
         _achiveModelList.Sort((t1, t2) =>
         {
-            if (t1.taskState == TaskState.TOGET || t2.taskState == TaskState.TOGET)
+            if ((t1.taskState == TaskState.TOGET) != (t2.taskState == TaskState.TOGET))
                 return t1.taskState == TaskState.TOGET ? -1 : 1;
             else
                 return t1.taskState - t2.taskState;
         });
         _specialModelList.Sort((t1, t2) =>
         {
-            if (t1.taskState == TaskState.TOGET || t2.taskState == TaskState.TOGET)
+            if ((t1.taskState == TaskState.TOGET) != (t2.taskState == TaskState.TOGET))
                 return t1.taskState == TaskState.TOGET ? -1 : 1;
             else
                 return t1.taskState - t2.taskState;
@@ -355,11 +355,12 @@ public class DailyTaskView : ViewBase
                 specialGet = _content.Find("GetSpecialBtn").GetComponent<RectTransform>();
                 if (specialGet != null)
                 {
+                    specialGet.GetComponent<Button>().onClick.RemoveAllListeners();
                     specialGet.GetComponent<Button>().onClick.AddListener(() =>
                     {
                         ViewMgr.Instance.CloseView<DailyTaskView>();
                         ViewMgr.Instance.OpenView<ShopView>();
-                        if (specialGet != null && specialGet.GetComponent<Button>() == null)
+                        if (specialGet != null && specialGet.GetComponent<Button>() != null)
                             specialGet.GetComponent<Button>().onClick.RemoveAllListeners();
                     });
                 }
@@ -380,6 +381,11 @@ public class DailyTaskView : ViewBase
                     taskItem = _itemList[i];
                 }
                 taskItem.SetModel(modelList[i]);
+            }
+            for (int i = _itemList.Count - 1; i >= modelList.Count; --i)
+            {
+                GameObject.Destroy(_itemList[i].Rect.gameObject);
+                _itemList.RemoveAt(i);
             }
             if (specialGet != null)
                 specialGet.SetParent(_content);
@@ -447,7 +453,13 @@ public class DailyTaskView : ViewBase
 
         private DailyTaskView _view;
 
+        // What GetedTask greys out, put back when the item shows an unclaimed task.
+        private Color _describeColor;
+        private Color _rewardColor;
+        private Texture _barTexture;
+
         public TaskItemModel Model => _model;
+        public RectTransform Rect => _rectTransform;
         public TaskItem(GameObject obj, DailyTaskView view)
         {
             _view = view;
@@ -469,6 +481,9 @@ public class DailyTaskView : ViewBase
             _overBtn.gameObject.SetActive(false);
             _completeBar = _rectTransform.Find("CompeteBarBg/CompleteBar").GetComponent<RectTransform>();
             _maxBarWidth = _completeBar.rect.width;
+            _describeColor = _describe.color;
+            _rewardColor = _rewardText.color;
+            _barTexture = _completeBar.GetComponent<RawImage>().texture;
         }
 
         public void SetModel(TaskItemModel model)
@@ -484,6 +499,13 @@ public class DailyTaskView : ViewBase
             AddBtnEvent();
             if (_model.taskState == TaskState.GETED)
                 GetedTask();
+            else
+            {
+                _getedBtn.gameObject.SetActive(false);
+                _describe.color = _describeColor;
+                _rewardText.color = _rewardColor;
+                _completeBar.GetComponent<RawImage>().texture = _barTexture;
+            }
         }
 
         public void ClickNormalBtn()

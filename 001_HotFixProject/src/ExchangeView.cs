@@ -60,7 +60,7 @@ public class ExchangeView : ViewBase
         var time = (long) parameters[0];
         Request.UserChips(data=>
         {
-            _tipText.text = $"距离下次碎片刷新时间：{ConvertStringToDateTime(time.ToString()).DayOfYear - System.DateTime.Today.DayOfYear}天";
+            _tipText.text = $"距离下次碎片刷新时间：{(ConvertStringToDateTime(time.ToString()).Date - System.DateTime.Today).Days}天";
             //加载碎片
             foreach (JsonData exchangeChip in data)
             {

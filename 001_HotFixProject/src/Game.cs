@@ -148,10 +148,11 @@ public class Game
     {
         _gameRepor.videoLookNum++;
         _gameRepor.specialAction.Add(3);
+        var gs1 = (GameState1) Games[0];
         if (_curGame == 0)
             Games[_curGame].Enter(true);
         else
-            Games[_curGame].Enter();
+            Games[_curGame].Enter(gs1.musics, gs1.otherPlayers, gs1.player);
     }
 
     public static void Next()
@@ -262,7 +263,7 @@ public class GameState2 : GameState1
                 if (all.Count <= 0)
                     musics.ForEach(delegate(SystemMusic s)
                     {
-                        if (!string.IsNullOrEmpty(s.singer))
+                        if (!string.IsNullOrEmpty(s.singer) && has.IndexOf(s.singer) < 0 && s.singer != music.singer)
                             all.Add(s.singer);
                     });
 
@@ -641,7 +642,7 @@ public class GameState1 : IGame
                     if (all.Count <= 0)
                         musics.ForEach(delegate(SystemMusic s)
                         {
-                            if (!string.IsNullOrEmpty(s.song_title))
+                            if (!string.IsNullOrEmpty(s.song_title) && has.IndexOf(s.song_title) < 0 && s.song_title != music.song_title)
                                 all.Add(s.song_title);
                         });
 
@@ -837,6 +838,7 @@ public class GameState1 : IGame
         otherPlayers.ForEach(delegate(PlayerMono p) { p.End(); });
 
         gameState = GameState.End;
+        GameMgr.Instance.mono.updateAction -= Update;
         SoundMgr.Instance.StopBGM();
         //炸开
         gameAnim?.Clear();

@@ -197,10 +197,11 @@ public class GameAnim1 : IGameAnim
         }
 
 
-        _texts[p.wayIndex].GetComponent<Renderer>().material.DOFade(0, .5f).SetLoops(2);
+        if (p != null)
+            _texts[p.wayIndex].GetComponent<Renderer>().material.DOFade(0, .5f).SetLoops(2);
         Timer.Start(1, () =>
         {
-            if (right == p.wayIndex)
+            if (p != null && right == p.wayIndex)
                 SoundMgr.Instance.PlayEff("huhu");
             else
                 SoundMgr.Instance.PlayEff("giveup");

@@ -119,7 +119,7 @@ public class GameFail2 : ViewBase
         _btn4.gameObject.SetActive(true);
         _btn3.GetComponent<RectTransform>().DOScale(Vector3.one, 0.2f);
         _btn4.GetComponent<RectTransform>().DOScale(Vector3.one, 0.2f);
-        _onlineBtn.gameObject.SetActive(true);
+        _onlineBtn.gameObject.SetActive(Player.Instance.OnlineTime != -1);
         _cash.gameObject.SetActive(true);
         _taskBtn.gameObject.SetActive(true);
         _taskBtn.GetComponent<RectTransform>().DOAnchorPos(_taskBtnPos, 0.2f).SetEase(Ease.InCirc);

@@ -59,7 +59,7 @@ public class GameMgr
 
     public static string MD5Encrypt(string password)
     {
-        MD5CryptoServiceProvider md5CryptoServiceProvider = new MD5CryptoServiceProvider();
+        using MD5CryptoServiceProvider md5CryptoServiceProvider = new MD5CryptoServiceProvider();
         byte[] psddata = md5CryptoServiceProvider.ComputeHash(Encoding.GetEncoding("utf-8").GetBytes(password));
         StringBuilder builder = new StringBuilder();
         foreach (byte t in psddata)

@@ -29,6 +29,7 @@ public class GameWin1 : ViewBase
     private          Vector2 _onlineBtnPos;
     private          Vector2 _taskBtnPos;
     private          Timer _timer;
+    private          Timer _btn3Timer;
 
     public override void InitUIMono(BaseMonoBehaviour uiMono)
     {
@@ -74,9 +75,10 @@ public class GameWin1 : ViewBase
                 _btn1.transform.DOScale(Vector3.zero,0.2f);
                 _btn2.transform.DOScale(Vector3.zero,0.2f);
                 _gold.gameObject.SetActive(false);
+                _btn3Timer?.Stop();
                 _btn3.gameObject.SetActive(false);
                 //显示以下
-                _onlineBtn.gameObject.SetActive(true);
+                _onlineBtn.gameObject.SetActive(Player.Instance.OnlineTime != -1);
                 _cash.gameObject.SetActive(true);
                 _taskBtn.gameObject.SetActive(true);
                 
@@ -217,6 +219,7 @@ public class GameWin1 : ViewBase
         
         Player.Instance.RemoveListener<PlayerChangeEvent>(Refresh);
         _timer?.Stop();
+        _btn3Timer?.Stop();
     }
 
     public override void Show(params object[] parameters)
@@ -226,6 +229,7 @@ public class GameWin1 : ViewBase
         ConfirmView.Hide();
         _goldText.text = "x" + parameters[0];
 
+        _gold.gameObject.SetActive(true);
         _btn1.transform.localScale  = _btn2.transform.localScale  = _gold.localScale  = _icon.localScale = Vector3.zero;;
         _icon.DOScale(Vector3.one,2).SetEase(Ease.InOutBack);
         _gold.DOScale(Vector3.one,2).SetEase(Ease.InOutBack);
@@ -233,7 +237,7 @@ public class GameWin1 : ViewBase
         _btn1.transform.DOScale(Vector3.one,2).SetDelay(0.2f).SetEase(Ease.InOutBack);
         _btn2.transform.DOScale(Vector3.one,2).SetDelay(0.2f).SetEase(Ease.InOutBack).onComplete = () =>
         {
-            Timer.Start(2, () =>
+            _btn3Timer = Timer.Start(2, () =>
             {
                 if(_btn3!=null)
                     _btn3.gameObject.SetActive(true);

@@ -156,7 +156,7 @@ public class GameWin2 : ViewBase
     {
         _btn1.GetComponent<RectTransform>().DOScale(Vector3.zero,0.2f);
         _btn2.GetComponent<RectTransform>().DOScale(Vector3.zero,0.2f);
-        _onlineBtn.gameObject.SetActive(true);
+        _onlineBtn.gameObject.SetActive(Player.Instance.OnlineTime != -1);
         _cash.gameObject.SetActive(true);
         _taskBtn.gameObject.SetActive(true);
 
@@ -208,8 +208,10 @@ public class GameWin2 : ViewBase
     {
         base.Show(parameters);
         ConfirmView.Hide();
+        _btn1.transform.localScale = _btn2.transform.localScale = Vector3.one;
         _btn3.transform.localScale = Vector3.zero;
         _btn4.transform.localScale = Vector3.zero;
+        _gold.gameObject.SetActive(true);
         _icon.localScale = _gold.localScale = Vector3.zero;
         _icon.DOScale(Vector3.one,2).SetEase(Ease.InOutBack);
         _icon.DORotate(new Vector3(0, 0, 360), 2, RotateMode.FastBeyond360).SetEase(Ease.InOutBack);

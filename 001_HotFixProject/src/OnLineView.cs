@@ -149,6 +149,7 @@ public class OnLineView : ViewBase {
         base.OnDisable();
         _btn1.onClick.RemoveAllListeners();
         _btn2.onClick.RemoveAllListeners();
+        _btn3.onClick.RemoveAllListeners();
         _closeBtn.onClick.RemoveAllListeners();
         Player.Instance.RemoveListener<PlayerChangeEvent>(refresh);
     }

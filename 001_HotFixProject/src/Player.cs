@@ -552,7 +552,7 @@ public class Player : EventDispatcher
                 case "Power":
                     Power = (int)value;
                     break;
-                case "gold":
+                case "Gold":
                     Gold = (int)value;
                     break;
                 case "Cash":

@@ -75,7 +75,10 @@ public class PlayerMono
     public void Jump(int index, System.Action call, bool fixedPoint = true)
     {
         if (!gameObject.activeSelf)
+        {
             gameObject.SetActive(true);
+            monoBehaviour.lateUpdateAction += LateUpdate;
+        }
         if (wayIndex == index)
         {
             if (CurState == PlayerState.Jump)
@@ -185,7 +188,7 @@ public class PlayerMono
 
         if (danceFloat < 0)
             danceFloat = (float) wayIndex / wayCount;
-        PlayerMono leadingDancer = null;
+        PlayerMono leadingDancer = LeadingDancer;
         if (LeadingDancer == null && LeadingDancers != null)
         {
             leadingDancer = LeadingDancers[wayIndex];

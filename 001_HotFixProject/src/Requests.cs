@@ -353,7 +353,7 @@ public class Request
             if (success != null) success();
         }, delegate(JsonData result)
         {
-            string msg = result["message"] == null ? "提现错误！" : result["message"].ToString();
+            string msg = result == null || result["message"] == null ? "提现错误！" : result["message"].ToString();
             if (fail != null) fail(msg);
         });
     }
@@ -554,12 +554,17 @@ public class Request
             Token = result["data"].ToString();
         }, delegate (JsonData result)
         {
+            // The requests waiting for the new token are told that it failed.
+            while (_items.Count > 0)
+                _items.Pop().fail?.Invoke(result);
         });
     }
     #endregion
 
     static IEnumerator _Send(UnityWebRequest uwr, Action<JsonData> success, Action<JsonData> fail, bool showErrMsg)
     {
+        // A request sent without a token (the login) is sent again without one after a network error.
+        bool hadToken = !string.IsNullOrEmpty(Token);
         WaitView.Show();
         yield return uwr.SendWebRequest();
         var url = uwr.url;
@@ -577,7 +582,10 @@ public class Request
             WaitView.Hide();
             ConfirmView.ShowMsg("网络开了一个小差,是否重试?", delegate
             {
-                _items.Push(new RequestItem(url, method, data, success, fail));
+                if (hadToken)
+                    _items.Push(new RequestItem(url, method, data, success, fail));
+                else
+                    Post(url, new RequestItem(url, method, data, success, fail).data, success, fail, false, showErrMsg);
             }, null);
             yield break;
         }

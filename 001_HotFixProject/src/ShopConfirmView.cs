@@ -70,7 +70,6 @@ public class ShopConfirmView:ViewBase
         
         SkipBtn.onClick.AddListener(() =>
         {
-            SoundMgr.Instance.PlayBtnClick();
             SkipBtnClick();
         });
     }

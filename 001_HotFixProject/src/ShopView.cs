@@ -62,6 +62,7 @@ public class ShopView : ViewBase
     List<Button> itemList = new List<Button>();
 
     private int currentIndex = -1;
+    private Coroutine refreshTimeRoutine;
 
     public override void InitUIMono(BaseMonoBehaviour uiMono) {
         base.InitUIMono(uiMono);
@@ -93,6 +94,8 @@ public class ShopView : ViewBase
     
     protected override void OnEnable() {
         base.OnEnable();
+        if (refreshTimeRoutine != null)
+            refreshTimeRoutine = MonoSingleton<CoroutineInstance>.Instance.StartCoroutine(RefreshTimeUI());
         for (var i = 0; i < itemList.Count; i++) {
             var x = i;
             itemList[i].onClick.AddListener(() =>
@@ -124,7 +127,8 @@ public class ShopView : ViewBase
         }
         
         Player.Instance.RemoveListener<PlayerChangeEvent>(RefreshUI);
-        MonoSingleton<CoroutineInstance>.Instance.StopCoroutine(RefreshTimeUI());
+        if (refreshTimeRoutine != null)
+            MonoSingleton<CoroutineInstance>.Instance.StopCoroutine(refreshTimeRoutine);
     }
 
     protected void RefreshUI(object o,IEvent e) {
@@ -133,7 +137,9 @@ public class ShopView : ViewBase
     
     protected void RefreshUI() {
         refNumText.text = Player.Instance.Shop.RefreshNum.ToString() ?? "";
-        MonoSingleton<CoroutineInstance>.Instance.StartCoroutine(RefreshTimeUI());
+        if (refreshTimeRoutine != null)
+            MonoSingleton<CoroutineInstance>.Instance.StopCoroutine(refreshTimeRoutine);
+        refreshTimeRoutine = MonoSingleton<CoroutineInstance>.Instance.StartCoroutine(RefreshTimeUI());
         
         for (int i = 0; i < itemList.Count; i++) {
             var data = shopData[i];
@@ -163,7 +169,7 @@ public class ShopView : ViewBase
             float s10 = Mathf.Floor((leftTime - min * 60) / 10);;
             float s = leftTime - min * 60 - s10 * 10;
             refeshTimeText.text = $"{min}:{s10}{s}";
-            MonoSingleton<CoroutineInstance>.Instance.StartCoroutine(RefreshTimeUI());
+            refreshTimeRoutine = MonoSingleton<CoroutineInstance>.Instance.StartCoroutine(RefreshTimeUI());
         }
     }
     

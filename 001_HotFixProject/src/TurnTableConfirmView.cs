@@ -57,7 +57,11 @@ public class TurnTableConfirmView : ViewBase
                     this.action?.Invoke();
                 };
 
-            Request.TurntableLottery(data.id, (result) => action.Invoke(), (result) => action.Invoke());
+            Request.TurntableLottery(data.id, (result) => action.Invoke(), (result) =>
+            {
+                ViewMgr.Instance.CloseView<TurnTableConfirmView>(true);
+                this.action?.Invoke();
+            });
         }
         else
         {
@@ -82,7 +86,7 @@ public class TurnTableConfirmView : ViewBase
 
         MonoSingleton<ResLoader>.Instance.Load("Texture/TurnTable/" + data.awardImage + ".png", r =>
         {
-            if (getImage == null && r == null)
+            if (getImage == null || r == null)
                 return;
             getImage.texture = r as Texture2D;
             getImage.SetNativeSize();

@@ -188,7 +188,7 @@ public class TurnTableView : ViewBase
     {
         leftDrawTimeText.text = curLotteryResp.toDayLastLotteryNum.ToString();
         cleanTimeText.text =
-            (ConvertStringToDateTime(curLotteryResp.thisRoundEndTime.ToString()).DayOfYear - DateTime.Today.DayOfYear)
+            (ConvertStringToDateTime(curLotteryResp.thisRoundEndTime.ToString()).Date - DateTime.Today).Days
             .ToString();
         if (curLotteryResp.whetherLottery == 2)
         {
@@ -254,7 +254,7 @@ public class TurnTableView : ViewBase
         for (index = 0; index < curLotteryResp.lotteryAwardModels.Count; index++)
         {
             rate -= curLotteryResp.lotteryAwardModels[index].drawProbability;
-            if (rate > 0)
+            if (rate >= 0)
                 continue;
             break;
         }
@@ -315,7 +315,7 @@ internal class TurnItem
                 img.gameObject.SetActive(true);
                 MonoSingleton<ResLoader>.Instance.Load("Texture/TurnTable/" + value.awardImage + ".png", r =>
                 {
-                    if (img == null && r == null)
+                    if (img == null || r == null)
                         return;
                     img.texture = r as Texture2D;
                     img.SetNativeSize();
@@ -355,10 +355,14 @@ internal class TurnItem
 
     public void Active(float tuoweiEff, float alpha)
     {
+        // The point sound plays when the slot lights up, not on every frame it stays lit.
+        bool lit = _select.gameObject.activeSelf;
         _select.gameObject.SetActive(true);
+        _tuowei.gameObject.SetActive(true);
         _tuowei.color = new Color(_tuowei.color.r, _tuowei.color.g, _tuowei.color.b, tuoweiEff);
         _select.color = new Color(_select.color.r, _select.color.g, _select.color.b, alpha);
-        SoundMgr.Instance.PlayEff("turnpoint");
+        if (!lit)
+            SoundMgr.Instance.PlayEff("turnpoint");
     }
 
     public void Hide()

@@ -104,5 +104,7 @@ public class UIAnimKit
                     action?.Invoke();
             };
         }
+        if (!useSrc)
+            GameObject.Destroy(prefab);
     }
 }

@@ -92,7 +92,7 @@ public class ViewMgr
 
         this.LoadUIView<T>(assetConfig, view =>
         {
-            view.Show();
+            view.Show(parameters);
 
             // 发送消息给这个界面，告诉她，她开始被打开了
             _uiEnterArgs.ui = view;

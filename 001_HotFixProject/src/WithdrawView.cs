@@ -23,7 +23,7 @@ class WithdrawView : ViewBase
     /// </summary>
     PayItem[] payItemViews;
     /// <summary>
-    /// Starts at 0 and changes only on tier clicks; RefreshPayInfos does not reset it.
+    /// Set by RefreshPayInfos to the server's current tier, then changed by tier clicks.
     /// </summary>
     int curSelectedIndex = 0;
     /// <summary>
@@ -137,6 +137,7 @@ class WithdrawView : ViewBase
             payItemViews[i] = payItem;
             if(withdrawInfos[i].MerchId == withdrawData.MerchId)
             {
+                curSelectedIndex = i;
                 curWithdrawInfo = withdrawInfos[i];
             }
         }
@@ -153,6 +154,8 @@ class WithdrawView : ViewBase
     private void OnWithdrawClick()
     {
         SoundMgr.Instance.PlayBtnClick();
+        if (withdrawData == null)
+            return;
 
         // A non-null Condition blocks the withdrawal and is shown as the message.
         if (withdrawData.Condition != null)
