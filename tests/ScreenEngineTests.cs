@@ -114,9 +114,12 @@ public class ScreenEngineTests
             Assert.Equal(40, Game.RewardGoldNum());
             Game.RewardGoldNum(30);
             // The win screen's video doubles and reports the round; the fifth win opens the red packet, whose video adds cash.
+            // With no online reward left, the win screen's buttons that come next leave the online button out.
+            Player.Instance.OnlineTime = -1;
             ViewMgr.Instance.OpenView<GameWin1>(30);
             Click("UILayer/gamewin1(Clone)/btn2");
             Until(() => Ui("UILayer/hongbaoview(Clone)/btn1") != null, "the red packet");
+            Assert.True(Ui("UILayer/gamewin1(Clone)/cash") != null && Ui("UILayer/gamewin1(Clone)/onlineBtn") == null);
             Click("UILayer/hongbaoview(Clone)/btn1");
             Until(() => GameView.Instance != null && relay.Posted.Any(p => p.Path == "/red/game/update/user/cash"), "back home");
             var (_, body) = Assert.Single(relay.Posted, p => p.Path == "/red/game/result/report");
