@@ -100,8 +100,8 @@ public sealed class ILRBoot : MonoSingleton<ILRBoot>
             if (PDB != null)
                 p = new MemoryStream(PDB);
 
-            // A failed load (no DLL bytes included) is logged and returns before any registration,
-            // so the entry point never runs.
+            // A failed load, missing DLL bytes included, is logged and returns before any
+            // registration, so the entry point never runs.
             try
             {
                 fs = new MemoryStream(DLL);
