@@ -120,13 +120,18 @@ public class JillionSdkManager
 
         foreach (KeyValuePair<string, string> item in dict)
         {
-            json.AppendFormat("\"{0}\":\"{1}\",", item.Key, item.Value);
+            json.AppendFormat("\"{0}\":\"{1}\",", JsonEscape(item.Key), JsonEscape(item.Value));
         }
         if (json.Length == 1)
             json.Append('}');
         else
             json[json.Length - 1] = '}';
         return json.ToString();
+    }
+
+    private static string JsonEscape(string text)
+    {
+        return text?.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r");
     }
 
     private static AndroidJavaObject DictToJavaProperties(Dictionary<string, string> dict)
