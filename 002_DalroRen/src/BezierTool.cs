@@ -30,7 +30,7 @@ public static class BezierTool
             list = new List<Vector3>();
             for (int i = 0; i <= point; ++i)
             {
-                list.Add(Get3PointPostion(i * (1f / point)));
+                list.Add(Get3PointPosition(i * (1f / point)));
             }
         }
         else
@@ -38,7 +38,7 @@ public static class BezierTool
             list = new List<Vector3>();
             for (int i = 0; i <= point; ++i)
             {
-                list.Add(GetPostion(i * (1f / point)));
+                list.Add(GetPosition(i * (1f / point)));
             }
         }             
         return list.ToArray();    
@@ -47,7 +47,7 @@ public static class BezierTool
     private static readonly List<Vector3> pos = new List<Vector3>();
     private static readonly List<Vector3> fixPath = new List<Vector3>();
 
-    static Vector3 Get3PointPostion(float t)
+    static Vector3 Get3PointPosition(float t)
     {
         var pos0 = pos[0];
         var pos1 = pos[1];
@@ -59,7 +59,7 @@ public static class BezierTool
         return p;
     }
 
-    static Vector3 GetPostion(float t)
+    static Vector3 GetPosition(float t)
     {
         // fixPath is refilled for every t because FixPath shrinks it in place.
         fixPath.Clear();

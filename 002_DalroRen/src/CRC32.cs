@@ -12,22 +12,22 @@ public static class CRC32
         if (Crc32Table == null)
         {
             Crc32Table = new long[256];
-            long num;
+            long crc;
             for (int i = 0; i < 256; i++)
             {
-                num = (long)i;
+                crc = i;
                 for (int j = 8; j > 0; j--)
                 {
-                    if ((num & 1L) == 1L)
+                    if ((crc & 1L) == 1L)
                     {
-                        num = (num >> 1) ^ 3988292384L;
+                        crc = (crc >> 1) ^ 3988292384L;
                     }
                     else
                     {
-                        num = (num >> 1);
+                        crc = (crc >> 1);
                     }
                 }
-                Crc32Table[i] = num;
+                Crc32Table[i] = crc;
             }
         }
     }

@@ -47,12 +47,12 @@ public sealed class ILRBoot : MonoSingleton<ILRBoot>
     /// <summary>
     /// Stream over the DLL bytes, kept as a field and closed only in OnDestroy, not after loading.
     /// </summary>
-    private System.IO.MemoryStream fs;
+    private System.IO.MemoryStream dllStream;
     /// <summary>
     /// Stream over the PDB symbols; it stays null when no PDB bytes are supplied, which is always
     /// the case outside the editor.
     /// </summary>
-    private System.IO.MemoryStream p;
+    private System.IO.MemoryStream pdbStream;
     #region static
 
     /// <summary>
@@ -98,14 +98,14 @@ public sealed class ILRBoot : MonoSingleton<ILRBoot>
             // Wraps the raw bytes in streams held on fields, so they can be closed later in
             // OnDestroy.
             if (PDB != null)
-                p = new MemoryStream(PDB);
+                pdbStream = new MemoryStream(PDB);
 
             // A failed load, missing DLL bytes included, is logged and returns before any
             // registration, so the entry point never runs.
             try
             {
-                fs = new MemoryStream(DLL);
-                appdomain.LoadAssembly(fs, p, new PdbReaderProvider());
+                dllStream = new MemoryStream(DLL);
+                appdomain.LoadAssembly(dllStream, pdbStream, new PdbReaderProvider());
             }
             catch (Exception e)
             {
@@ -153,8 +153,8 @@ public sealed class ILRBoot : MonoSingleton<ILRBoot>
             ResLoader.Instance.Load("hotfix_project.bytes", (UnityEngine.Object dll) =>
             {
                 // The as cast yields null when the loaded object is not a TextAsset.
-                TextAsset o = dll as TextAsset;
-                initdll(o.bytes, null);
+                TextAsset textAsset = dll as TextAsset;
+                initdll(textAsset.bytes, null);
             }, gameObject); 
         }
     }
@@ -340,7 +340,7 @@ public sealed class ILRBoot : MonoSingleton<ILRBoot>
     {
         ILRuntime.Runtime.Enviorment.AppDomain __domain = __intp.AppDomain;
         // The only stack argument is the GameObject itself, one slot below the stack pointer.
-        StackObject* ___gameobject = (StackObject*)ILIntepreter.Minus(__esp, 1);
+        StackObject* ___gameobject = ILIntepreter.Minus(__esp, 1);
 
         GameObject __this = (GameObject)typeof(GameObject).CheckCLRTypes(StackObject.ToObject(___gameobject, __domain, __mStack));
         if (__this == null)
@@ -391,7 +391,7 @@ public sealed class ILRBoot : MonoSingleton<ILRBoot>
     static unsafe StackObject* GetComponent(ILIntepreter __intp, StackObject* __esp, IList<object> __mStack, CLRMethod __method, bool isNewObj)
     {
         ILRuntime.Runtime.Enviorment.AppDomain __domain = __intp.AppDomain;
-        StackObject* ___gameobject = (StackObject*)ILIntepreter.Minus(__esp, 1);
+        StackObject* ___gameobject = ILIntepreter.Minus(__esp, 1);
 
         GameObject __this = (GameObject)typeof(GameObject).CheckCLRTypes(StackObject.ToObject(___gameobject, __domain, __mStack));
         if (__this == null)
@@ -437,11 +437,11 @@ public sealed class ILRBoot : MonoSingleton<ILRBoot>
 
     /// <summary>
     /// Both streams use null-conditional calls because either may never have been created, such as
-    /// p whenever no PDB was loaded.
+    /// pdbStream whenever no PDB was loaded.
     /// </summary>
     void OnDestroy()
     {
-        fs?.Close();
-        p?.Close();
+        dllStream?.Close();
+        pdbStream?.Close();
     }
 }

@@ -28,23 +28,23 @@ public class MACAPI : MonoSingleton<MACAPI>
     static string GetMacAddress()
     {
         string physicalAddress = "";
-        NetworkInterface[] nice = NetworkInterface.GetAllNetworkInterfaces();
+        NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
 
-        foreach (NetworkInterface adaper in nice)
+        foreach (NetworkInterface adapter in interfaces)
         {
-            Debug.Log(adaper.Description);
+            Debug.Log(adapter.Description);
 
             // An interface whose Description is "en0" wins outright. Otherwise the first interface
             // with a non-empty address is used. The result is hex digits without separators, or ""
             // when no interface has an address.
-            if (adaper.Description == "en0")
+            if (adapter.Description == "en0")
             {
-                physicalAddress = adaper.GetPhysicalAddress().ToString();
+                physicalAddress = adapter.GetPhysicalAddress().ToString();
                 break;
             }
             else
             {
-                physicalAddress = adaper.GetPhysicalAddress().ToString();
+                physicalAddress = adapter.GetPhysicalAddress().ToString();
 
                 if (physicalAddress != "")
                 {
