@@ -24,7 +24,7 @@ public class PackTests
         Assert.Equal("loginview", view.name);
 
         // The manifest lists every bundle with the MD5 of its file, as the hot update compares them.
-        AssetBundleManifest manifest = ABManager.Instance.InitMainfest();
+        AssetBundleManifest manifest = ABManager.Instance.InitManifest();
         Assert.Equal(Directory.GetFiles(local).Length - 1, manifest.GetAllAssetBundles().Length);
         foreach (string name in manifest.GetAllAssetBundles())
         {

@@ -11,10 +11,10 @@ public class MtaSdkMananger
 {
     private const string MtaManagerInitFunc = "InitMtaSdk";
 
-    public static void Init(string AppKey, string channel, bool debugEanble)
+    public static void Init(string AppKey, string channel, bool debugEnable)
     {
         // One object[]: loose arguments would pick the (className, funcName, args) overload.
-        Unity2Android.Unity2AndroidAction(MtaManagerInitFunc, new object[] { AppKey, channel, debugEanble });
+        Unity2Android.Unity2AndroidAction(MtaManagerInitFunc, new object[] { AppKey, channel, debugEnable });
     }
 
     /// <summary>

@@ -56,7 +56,7 @@ public class NetMgr : MonoSingleton<NetMgr>
     public void Post(string serverURL, string formData, Action<UnityWebRequest> actionResult)
     {
         // Sends the string as a raw JSON body.
-        StartCoroutine(_Post2(serverURL, formData, actionResult));
+        StartCoroutine(_PostJson(serverURL, formData, actionResult));
     }
 
     IEnumerator _Post(string serverURL, List<IMultipartFormSection> lstformData, Action<UnityWebRequest> actionResult)
@@ -67,7 +67,7 @@ public class NetMgr : MonoSingleton<NetMgr>
         uwr.Dispose();
     }
     //自定义表单提交
-    IEnumerator _Post2(string url, string bodyJsonString, Action<UnityWebRequest> actionResult)
+    IEnumerator _PostJson(string url, string bodyJsonString, Action<UnityWebRequest> actionResult)
     {
         var request = new UnityWebRequest(url, "POST");
         // The string is only UTF-8 encoded, not checked as JSON. The Content-Type header below is

@@ -86,7 +86,7 @@ public static class PangolinSdkManager {
 
     public static void ShowInfoStreamAd(int height)
     {
-        // The height goes to Java as given; ShareAd passes its botton argument here.
+        // The height goes to Java as given; ShareAd passes its bottom argument here.
         PangolinSdkManager.GetMgrInstance().Call("ShowInfoStreamAd", height);
     }
 
@@ -352,13 +352,13 @@ public sealed class ShareAd : MonoBehaviour
         JillionSdkManager.SetPurchase(content_type, null, content_id, content_num, payment_channel, null, true, currenc_amount);
     }
 
-    public static void SetRegister(string methon)
+    public static void SetRegister(string method)
     {
-        // methon goes to Jillion and is also recorded for MTA as the Channel property of the
+        // method goes to Jillion and is also recorded for MTA as the Channel property of the
         // register event.
-        JillionSdkManager.SetRegister(methon, true);
+        JillionSdkManager.SetRegister(method, true);
         var dict = new Dictionary<string, string>();
-        dict.Add("Channel", methon);
+        dict.Add("Channel", method);
         MtaSdkMananger.TrackCustomKVEvent("register", dict);
     }
 
@@ -462,7 +462,7 @@ public sealed class ShareAd : MonoBehaviour
                 loadCompleted?.Invoke(false);
             }
         };
-        _bannerHandler.renderSize += (float size, float hide) =>
+        _bannerHandler.renderSize += (float renderWidth, float renderHeight) =>
         {
             // The first rendered size marks the banner ready; the size values themselves are
             // ignored.
@@ -526,7 +526,7 @@ public sealed class ShareAd : MonoBehaviour
                 loadCompleted?.Invoke(false);
             }
         };
-        _infoStreamHandler.renderSize += (float size, float hide) =>
+        _infoStreamHandler.renderSize += (float renderWidth, float renderHeight) =>
         {
             _infoStreamLoaded = true;
             loadCompleted?.Invoke(true);
@@ -555,15 +555,15 @@ public sealed class ShareAd : MonoBehaviour
     }
 
     /// <summary>
-    /// height sizes the load, and botton is what ShowInfoStreamAd receives after success. For
+    /// height sizes the load, and bottom is what ShowInfoStreamAd receives after success. For
     /// example, (cb, 0, 300, 120) loads a full-width ad 300 high and shows it with 120.
     /// </summary>
-    public static void LoadShowInfoStreamAd(System.Action<bool> loadCompleted, int width = 0, int height = 0,int botton = 0)
+    public static void LoadShowInfoStreamAd(System.Action<bool> loadCompleted, int width = 0, int height = 0,int bottom = 0)
     {
         LoadInfoStreamAd((succeed) =>
         {
             if (succeed)
-                ShowInfoStreamAd(botton);
+                ShowInfoStreamAd(bottom);
             loadCompleted?.Invoke(succeed);
         }, width, height);
     }

@@ -39,7 +39,7 @@ public class ResPathTool : Singleton<ResPathTool>
         return "/" + GetPlatformResFolderName(platform);
     }
 
-    public string SeverFilePath(string url)
+    public string ServerFilePath(string url)
     {
         return url + GetPlatformResSubPath(Application.platform);
     }

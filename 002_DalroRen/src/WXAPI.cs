@@ -26,11 +26,11 @@ public class WXAPI : MonoSingleton<WXAPI> {
     }
 
     // 得到授权 code 通过code 换取 token
-    protected void onAessToken(string result) {
-        AessToken aessToken = UnityEngine.JsonUtility.FromJson<AessToken>(result);
-        Debug.Log("C# WXAPI onAessToken");
+    protected void onAccessToken(string result) {
+        AccessToken accessToken = UnityEngine.JsonUtility.FromJson<AccessToken>(result);
+        Debug.Log("C# WXAPI onAccessToken");
         // 得到请求链接的后半部分授权参数
-        string accessTokenParam = "access_token=" + aessToken.access_token + "&openid=" + aessToken.openid;
+        string accessTokenParam = "access_token=" + accessToken.access_token + "&openid=" + accessToken.openid;
         // 组合请求链接
         string userInfoUrl = "https://api.weixin.qq.com/sns/userinfo?" + accessTokenParam;
         // 向网页 请求 用信息
@@ -45,7 +45,7 @@ public class WXAPI : MonoSingleton<WXAPI> {
         string accessTokenUrl = "https://api.weixin.qq.com/sns/oauth2/access_token?" + authParam;
         Debug.Log("C# WXAPI onCode");
         // 请求链接
-        StartCoroutine(GetAessToken(accessTokenUrl));
+        StartCoroutine(GetAccessToken(accessTokenUrl));
     }
 
     // 打印错误
@@ -54,7 +54,7 @@ public class WXAPI : MonoSingleton<WXAPI> {
     }
 
     // 通过 code 查询 access_token
-    protected IEnumerator GetAessToken(string url) {
+    protected IEnumerator GetAccessToken(string url) {
         WWW www = new WWW(url);
         yield return new WaitUntil(() => www.isDone == true);
         if (!string.IsNullOrEmpty(www.error)) {
@@ -64,7 +64,7 @@ public class WXAPI : MonoSingleton<WXAPI> {
         }
         string result = www.text;
         www.Dispose();
-        onAessToken(result);
+        onAccessToken(result);
     }
 
     // 通过 access_token 查询用户信息
@@ -81,7 +81,7 @@ public class WXAPI : MonoSingleton<WXAPI> {
 }
 
 // 微信 access_token 实体类
-public class AessToken {
+public class AccessToken {
     public string access_token;
     public string expires_in;
     public string refresh_token;

@@ -11,30 +11,30 @@ namespace DalroRen.Script.ResMgr
         private readonly Dictionary<string, AssetBundleAgant> _abDic =
             new Dictionary<string, AssetBundleAgant>(StringComparer.OrdinalIgnoreCase);
 
-        private AssetBundle _MainfestAB;
-        private AssetBundleManifest _Mainfest;
+        private AssetBundle _ManifestAB;
+        private AssetBundleManifest _Manifest;
         
-        public AssetBundleManifest InitMainfest()
+        public AssetBundleManifest InitManifest()
         {
-            if (null == _Mainfest)
+            if (null == _Manifest)
             {
                 string resFolder = ResPathTool.Instance.GetPlatformResFolderName(Application.platform);
                 ABLoader loader = new ABLoader(ResPathTool.Instance.LocalFilePath()+"/"+resFolder ,true);
                 loader.SynLoad(new OnLoadComplate((AssetBundleAgant abAgant) => {
                     if (null != abAgant)
                     {
-                        _MainfestAB = abAgant.m_AB;
-                        _Mainfest = _MainfestAB.LoadAsset("assetbundlemanifest") as AssetBundleManifest;
+                        _ManifestAB = abAgant.m_AB;
+                        _Manifest = _ManifestAB.LoadAsset("assetbundlemanifest") as AssetBundleManifest;
                     }
                 }));
             }
-            return _Mainfest;
+            return _Manifest;
         }
 
         public void Load(string abPath, OnLoadComplate complate,UnityEngine.Object owner = null ,LoadMode mode = LoadMode.Syn)
         {
             abPath = FilePathTool.Instance.Normalization(abPath);
-            InitMainfest();
+            InitManifest();
 
             string abName = Path.GetFileName(abPath).ToLower();
             if (_abDic.ContainsKey(abName))
@@ -132,12 +132,12 @@ namespace DalroRen.Script.ResMgr
 
         public void GetAllDependent(string abName, ref List<string> deplist)
         {
-            if (null == _Mainfest)
+            if (null == _Manifest)
             {
                 Debug.LogError("不存在 Mainfest!!!!!!!");
                 return;
             }
-            string[] depAbs = _Mainfest.GetDirectDependencies(abName);
+            string[] depAbs = _Manifest.GetDirectDependencies(abName);
             for (int i = 0; i < depAbs.Length; ++i)
             {
                 if (string.IsNullOrEmpty(depAbs[i]))

@@ -11,7 +11,7 @@ namespace DalroRen.Script.Update
         public bool CheckVerOnEditor;
         private Slider _processBar;
         private Text _processText;
-        private bool _updateing = false;
+        private bool _updating = false;
         private GameObject _confirm;
         private Text _confirmText;
         private Button _btn1;
@@ -45,7 +45,7 @@ namespace DalroRen.Script.Update
         // Update is called once per frame
         private void Update()
         {
-            if (!_updateing)
+            if (!_updating)
             {
                 if (ReleaseStreamingAssets.Instance.ReleaseProgress >= 0)
                 {
@@ -81,7 +81,7 @@ namespace DalroRen.Script.Update
                     else if (CheckVersion.CheckState.NeedUpdate == state)
                     {
                         Debug.Log("需要更新");
-                        _updateing = true;
+                        _updating = true;
                         //获取文件更新列表
                         this.StartCoroutine(CheckVersion.Instance.GetServerMD5List(UpdateSetting.Instance.MD5Url, (AssetBundleManifest manifest) =>
                         {

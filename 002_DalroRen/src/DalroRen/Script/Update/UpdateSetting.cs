@@ -59,7 +59,7 @@ namespace DalroRen.Script.Update
         
         public UpdateSetting()
         {
-            _backupResServerRoot = ResPathTool.Instance.SeverFilePath("https://oss.update-host.example/ttcg_app/update");
+            _backupResServerRoot = ResPathTool.Instance.ServerFilePath("https://oss.update-host.example/ttcg_app/update");
             VersionFileName = "a33439245b768993ec98b468472508d0.u3d";
             //审核信息
             AuditVersionFileName = "version.json";
