@@ -83,7 +83,7 @@ public class AssetInfo:ScriptableObject
             //从AB文件中加载AssetInfo文件
             Singleton<ABManager>.Instance.Load("b224ce71f5bbd2eae890588ac04d5a47.u3d", delegate (AssetBundleAgant a)
             {
-                _instance = a.m_AB.LoadAsset(Path.GetFileName("AssetInfo.asset")) as AssetInfo;
+                _instance = a.m_AB.LoadAsset("AssetInfo.asset") as AssetInfo;
             }, null, LoadMode.Syn);
         }
         return _instance;

@@ -82,15 +82,15 @@ public static class BezierTool
         if (fixPath.Count == 2) return;
         int length = fixPath.Count - 1;
         int j = 0;
-        for(int i = j; i < length;++i)
+        for(int i = 0; i < length;++i)
         {
             //第一次新增所有中间点
             fixPath.Insert(j + 1, (fixPath[j + 1] - fixPath[j]) * t + fixPath[j]);
             j += 2;
         }
         length = fixPath.Count -1;
-        int a = 2,b = 2;
-        for (int i=a;i<length;i+=2)
+        int b = 2;
+        for (int i=2;i<length;i+=2)
         {
             //第二次删除之前的点，仅保存间隔点
             fixPath.RemoveAt(b);

@@ -3,9 +3,7 @@ public class FilePathTool : Singleton<FilePathTool>
 {
     public string Normalization(string path)
     {
-        string Separator = "/";
-        path = Process(path, Separator);
-        return path;
+        return Process(path, "/");
     }
 
     private string Process(string path, string Separator)

@@ -256,7 +256,7 @@ public sealed class ShareAd : MonoBehaviour
         Debug.Log("OnApplicationQuit");
     }
 
-    #region tranck
+    #region track
 
     /// <summary>
     /// Pair this with TrackEndPage using the same pageName, because MTA and Umeng both receive the
@@ -333,15 +333,15 @@ public sealed class ShareAd : MonoBehaviour
         var dict = new Dictionary<string, string>();
         if (content_type != null)
         {
-            dict.Add("content_type", content_type.ToString());
+            dict.Add("content_type", content_type);
         }
         if (content_id != null)
         {
-            dict.Add("content_id", content_id.ToString());
+            dict.Add("content_id", content_id);
         }
         if (payment_channel != null)
         {
-            dict.Add("payment_channel", payment_channel.ToString());
+            dict.Add("payment_channel", payment_channel);
         }
         dict.Add("content_num", content_num.ToString());
         dict.Add("currenc_amount", currenc_amount.ToString());

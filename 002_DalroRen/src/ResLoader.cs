@@ -91,14 +91,14 @@ public class ResLoader : MonoSingleton<ResLoader>
                     if (mode == LoadMode.Syn)
                     {
                         // Resources is given the whole lowercased path, not just the file name.
-                        var tObj = LordFormResourcesBySyn(pathOrName);
+                        var tObj = LoadFromResourcesBySyn(pathOrName);
                         callback(tObj);
                     }
                     else if (mode == LoadMode.Async)
                     {
                         // Runs on LoadCoroutineObj's instance; the callback fires when the request
                         // completes. Modes other than Syn and Async get no callback.
-                        LoadCoroutineObj.Instance.StartCoroutine(LordFormResourcesByAsync(pathOrName,callback));
+                        LoadCoroutineObj.Instance.StartCoroutine(LoadFromResourcesByAsync(pathOrName,callback));
                         
                     }
                 }
@@ -108,12 +108,12 @@ public class ResLoader : MonoSingleton<ResLoader>
         
     }
 
-    private UnityEngine.Object LordFormResourcesBySyn(string pathOrName)
+    private UnityEngine.Object LoadFromResourcesBySyn(string pathOrName)
     {
        return Resources.Load(pathOrName);
     }
 
-    private IEnumerator LordFormResourcesByAsync(string pathOrName, Action<UnityEngine.Object> callback)
+    private IEnumerator LoadFromResourcesByAsync(string pathOrName, Action<UnityEngine.Object> callback)
     {
         var request = Resources.LoadAsync(pathOrName);
         yield return request;

@@ -153,8 +153,6 @@ namespace DalroRen.Script.ResMgr
         {
             for (int i = 0; i < paths.Length; ++i)
             {
-                //获取包名
-                string abName = Path.GetFileName(paths[i]);
                 ABLoader loader = new ABLoader(paths[i]);
                 if (i != paths.Length - 1)
                 {
@@ -185,8 +183,6 @@ namespace DalroRen.Script.ResMgr
         {
             for (int i = 0; i < paths.Length; ++i)
             {
-                //获取包名
-                string abName = Path.GetFileName(paths[i]);
                 ABLoader loader = new ABLoader(paths[i]);
                 if (i != paths.Length - 1)
                 {

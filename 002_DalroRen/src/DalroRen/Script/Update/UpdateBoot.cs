@@ -102,10 +102,10 @@ namespace DalroRen.Script.Update
                                 };
                                 FixFile.Instance.Download.m_OnSuccess += (string a, string b) =>
                                 {
-                                    float process = (float)FixFile.Instance.Download.CurProgress / (float)FixFile.Instance.Download.Total;
-                                    _processBar.value = process;
-                                    process = process * 100;
-                                    TryShowMsg("正在加载配置" + (int)process + "%");
+                                    float progress = (float)FixFile.Instance.Download.CurProgress / FixFile.Instance.Download.Total;
+                                    _processBar.value = progress;
+                                    progress = progress * 100;
+                                    TryShowMsg("正在加载配置" + (int)progress + "%");
                                 };
                             }
                             else if (FixFile.State.NoNeedFix == fileFixState)
