@@ -131,13 +131,13 @@ public class ButtonsView : ViewBase
         ShowBtnIndex(index);
     }
 
-    public override void Hide(bool destory)
+    public override void Hide(bool isDestroy)
     {
         curIndex = -1;
 
         RectTransform rect = buttonParent.GetComponent<RectTransform>();
         rect.DOAnchorPosX(600, 0.5f);
 
-        base.Hide(destory);
+        base.Hide(isDestroy);
     }
 }

@@ -59,7 +59,7 @@ public class DailyTaskConfirmView : ViewBase
             case DailyTaskView.RewardType.RMB:
                 resPath = "ui/taskResource/task_zuanshizise.png";
                 break;
-            case DailyTaskView.RewardType.PWOER:
+            case DailyTaskView.RewardType.POWER:
                 resPath = "ui/taskResource/task_tili.png";
                 break;
         }

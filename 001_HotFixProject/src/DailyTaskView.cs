@@ -335,11 +335,11 @@ public class DailyTaskView : ViewBase
 
 
         public RectTransform Rect => _rectTransform;
-        public TaskList(RectTransform obj, RectTransform item, DailyTaskView view)
+        public TaskList(RectTransform rect, RectTransform itemPrefab, DailyTaskView view)
         {
             _view = view;
-            _rectTransform = obj;
-            _itemPrefab = item;
+            _rectTransform = rect;
+            _itemPrefab = itemPrefab;
             _content = _rectTransform.Find("Viewport/Content").GetComponent<RectTransform>();
             _itemList = new List<TaskItem>();
             _rectTransform.gameObject.SetActive(false);
@@ -347,7 +347,7 @@ public class DailyTaskView : ViewBase
         public void GenerateItem(List<TaskItemModel> modelList)
         {
             DestroyList();
-            GameObject obj = null;
+            GameObject itemObject = null;
             TaskItem taskItem = null;
             RectTransform specialGet = null;
             if (_content.Find("GetSpecialBtn") != null)
@@ -371,9 +371,9 @@ public class DailyTaskView : ViewBase
             {
                 if (i >= _itemList.Count)
                 {
-                    obj = GameObject.Instantiate(_itemPrefab.gameObject, _content);
-                    obj.SetActive(true);
-                    taskItem = new TaskItem(obj, _view);
+                    itemObject = GameObject.Instantiate(_itemPrefab.gameObject, _content);
+                    itemObject.SetActive(true);
+                    taskItem = new TaskItem(itemObject, _view);
                     _itemList.Add(taskItem);
                 }
                 else
@@ -400,16 +400,16 @@ public class DailyTaskView : ViewBase
 
         public bool HadFinishTask()
         {
-            bool flag = false;
+            bool hasFinished = false;
             for (int i = 0; i < _itemList.Count; ++i)
             {
                 if (_itemList[i].TaskState == TaskState.TOGET)
                 {
-                    flag = true;
+                    hasFinished = true;
                     break;
                 }
             }
-            return flag;
+            return hasFinished;
         }
 
         public void DestroyList()
@@ -449,7 +449,7 @@ public class DailyTaskView : ViewBase
 
         private float _maxBarWidth;
 
-        private int _startTime;
+        private int _remainingSeconds;
 
         private DailyTaskView _view;
 
@@ -460,10 +460,10 @@ public class DailyTaskView : ViewBase
 
         public TaskItemModel Model => _model;
         public RectTransform Rect => _rectTransform;
-        public TaskItem(GameObject obj, DailyTaskView view)
+        public TaskItem(GameObject itemObject, DailyTaskView view)
         {
             _view = view;
-            _rectTransform = obj.GetComponent<RectTransform>();
+            _rectTransform = itemObject.GetComponent<RectTransform>();
             _hint = _rectTransform.Find("Hint").GetComponent<RectTransform>();
             _itemBg = _rectTransform.Find("ItemBg").GetComponent<RawImage>();
             _describe = _rectTransform.Find("Describe").GetComponent<Text>();
@@ -576,22 +576,22 @@ public class DailyTaskView : ViewBase
         }
         public void SetReward(TaskItemModel model, RawImage icon, Text txt)
         {
-            string str = "";
+            string iconPath = "";
             switch (model.rewardType)
             {
                 case RewardType.COIN:
-                    str = "ui/taskResource/task_zuanshi.png";
+                    iconPath = "ui/taskResource/task_zuanshi.png";
                     break;
                 case RewardType.RMB:
-                    str = "ui/taskResource/task_zuanshizise.png";
+                    iconPath = "ui/taskResource/task_zuanshizise.png";
                     break;
-                case RewardType.PWOER:
-                    str = "ui/taskResource/task_tili.png";
+                case RewardType.POWER:
+                    iconPath = "ui/taskResource/task_tili.png";
                     break;
                 default:
                     break;
             }
-            MonoSingleton<ResLoader>.Instance.Load(str, sp =>
+            MonoSingleton<ResLoader>.Instance.Load(iconPath, sp =>
             {
                 icon.texture = sp as Texture2D;
             });
@@ -600,26 +600,26 @@ public class DailyTaskView : ViewBase
 
         private void SetItemBg(TaskState state)
         {
-            string URL = "";
+            string path = "";
             switch (state)
             {
                 case TaskState.TOCONTINUE:
-                    URL = "ui/taskresource/task_renwudi.png";
+                    path = "ui/taskresource/task_renwudi.png";
                     break;
                 case TaskState.TOGET:
-                    URL = "ui/taskresource/task_renwudi.png";
+                    path = "ui/taskresource/task_renwudi.png";
                     break;
                 case TaskState.GETED:
-                    URL = "ui/taskresource/task_huisedi.png";
+                    path = "ui/taskresource/task_huisedi.png";
                     break;
                 case TaskState.OVERTIME:
-                    URL = "ui/taskresource/task_chaoshidi.png";
+                    path = "ui/taskresource/task_chaoshidi.png";
                     break;
                 default:
-                    URL = "ui/taskresource/task_renwudi.png";
+                    path = "ui/taskresource/task_renwudi.png";
                     break;
             }
-            MonoSingleton<ResLoader>.Instance.Load(URL, sp =>
+            MonoSingleton<ResLoader>.Instance.Load(path, sp =>
             {
                 _itemBg.texture = sp as Texture2D;
             });
@@ -631,38 +631,38 @@ public class DailyTaskView : ViewBase
             _normalBtn.gameObject.SetActive(false);
             _popBtn.gameObject.SetActive(false);
             _adBtn.gameObject.SetActive(false);
-            string URL = "UI/taskresource/task_huisejindutiao.png";
-            var comBar = _completeBar.GetComponent<RawImage>();
-            MonoSingleton<ResLoader>.Instance.Load(URL, sp =>
+            string path = "UI/taskresource/task_huisejindutiao.png";
+            var barImage = _completeBar.GetComponent<RawImage>();
+            MonoSingleton<ResLoader>.Instance.Load(path, sp =>
             {
-                comBar.texture = sp as Texture2D;
+                barImage.texture = sp as Texture2D;
             });
             _rewardText.color = new Vector4(0.5f, 0.5f, 0.5f, 1f);
             _describe.color = new Vector4(0.5f, 0.5f, 0.5f, 1f);
-            URL = "UI/taskresource/huisezuanshi.png";
-            var dIcon = _rewardIcon.GetComponent<RawImage>();
-            MonoSingleton<ResLoader>.Instance.Load(URL, sp =>
+            path = "UI/taskresource/huisezuanshi.png";
+            var greyIcon = _rewardIcon.GetComponent<RawImage>();
+            MonoSingleton<ResLoader>.Instance.Load(path, sp =>
             {
-                dIcon.texture = sp as Texture2D;
+                greyIcon.texture = sp as Texture2D;
             });
         }
         private void SetTime(TaskItemModel model)
         {
             _time.gameObject.SetActive(model.taskType == TaskType.SPECIALTASK && model.taskState == TaskState.TOCONTINUE);
-            DateTime now = Utils.GetTime(model.taskTimeLimit);
-            _startTime = (int)((Utils.GetTime(now) - Utils.GetTime(DateTime.UtcNow.AddHours(8))) / 1000);
-            SetTimeStr(_startTime);
+            DateTime deadline = Utils.GetTime(model.taskTimeLimit);
+            _remainingSeconds = (int)((Utils.GetTime(deadline) - Utils.GetTime(DateTime.UtcNow.AddHours(8))) / 1000);
+            SetTimeStr(_remainingSeconds);
         }
         public void ElapsedTime()
         {
-            if (_startTime > 0 && _model.taskType == TaskType.SPECIALTASK && _model.taskState == TaskState.TOCONTINUE)
+            if (_remainingSeconds > 0 && _model.taskType == TaskType.SPECIALTASK && _model.taskState == TaskState.TOCONTINUE)
             {
-                _startTime--;
-                if (_startTime == 0)
+                _remainingSeconds--;
+                if (_remainingSeconds == 0)
                 {
                     OverTime();
                 }
-                SetTimeStr(_startTime);
+                SetTimeStr(_remainingSeconds);
             }
         }
 
@@ -680,15 +680,15 @@ public class DailyTaskView : ViewBase
             _time.text = "任务时间还剩 " + SecondToString(time);
         }
 
-        private string SecondToString(int t)
+        private string SecondToString(int seconds)
         {
-            if (t <= 0) return "00:00";
+            if (seconds <= 0) return "00:00";
             else
             {
-                float m = Mathf.Floor(t / 60);
-                float timeTen = Mathf.Floor((t - m * 60f) / 10f);
-                float timeSin = t - m * 60f - timeTen * 10f;
-                return m.ToString() + ":" + timeTen.ToString() + timeSin.ToString();
+                float minutes = Mathf.Floor(seconds / 60);
+                float tens = Mathf.Floor((seconds - minutes * 60f) / 10f);
+                float ones = seconds - minutes * 60f - tens * 10f;
+                return minutes.ToString() + ":" + tens.ToString() + ones.ToString();
             }
 
 
@@ -705,9 +705,8 @@ public class DailyTaskView : ViewBase
         }
         private void SetBar(TaskItemModel model)
         {
-            float width = 0;
-            width = Mathf.Min(1, model.taskNum / model.targetNum);
-            _completeBar.sizeDelta = new Vector2(_maxBarWidth * width, _completeBar.rect.height);
+            float progress = Mathf.Min(1, model.taskNum / model.targetNum);
+            _completeBar.sizeDelta = new Vector2(_maxBarWidth * progress, _completeBar.rect.height);
         }
         public TaskState TaskState => _model.taskState;
     }
@@ -731,7 +730,7 @@ public class DailyTaskView : ViewBase
     {
         COIN,
         RMB,
-        PWOER
+        POWER
     }
 
     public enum TaskState

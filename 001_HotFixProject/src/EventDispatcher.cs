@@ -34,15 +34,15 @@ public class EventDispatcher
     public void Dispatch<T>(object sender) where T : IEvent
     {
         var id = typeof(T).GetHashCode();
-        HanleEvent(sender, id);
+        HandleEvent(sender, id);
     }
 
     public void Dispatch(object sender, IEvent eventArgs)
     {
-        HanleEvent(sender, eventArgs);
+        HandleEvent(sender, eventArgs);
     }
 
-    private void HanleEvent(object sender, IEvent eventArgs)
+    private void HandleEvent(object sender, IEvent eventArgs)
     {
         if (eventArgs == null) return;
         if (_allActions.TryGetValue(eventArgs.Id, out var actions))
@@ -51,7 +51,7 @@ public class EventDispatcher
         }
     }
 
-    private void HanleEvent(object sender, int eventId)
+    private void HandleEvent(object sender, int eventId)
     {
         if (_allActions.TryGetValue(eventId, out var actions))
         {

@@ -9,7 +9,7 @@ public class Game
 {
     private static int _curGame;
     private static readonly List<IGame> Games = new List<IGame>();
-    private static GameReportRequest _gameRepor;
+    private static GameReportRequest _gameReport;
 
     // 游戏结果,游戏id,true是成功,false失败
     public static void GameResult(int musicId, bool win)
@@ -19,70 +19,70 @@ public class Game
 
     public static void GameResult(int musicId, bool win, int gold)
     {
-        if (_gameRepor == null) return;
+        if (_gameReport == null) return;
 
         if (win)
-            _gameRepor.successIds.Add(musicId);
+            _gameReport.successIds.Add(musicId);
         else
-            _gameRepor.errorIds.Add(musicId);
+            _gameReport.errorIds.Add(musicId);
         if (gold >= 0)
-            _gameRepor.rewardGoldNum = gold;
+            _gameReport.rewardGoldNum = gold;
 
-        _gameRepor.gameResult = win ? 1 : 2;
+        _gameReport.gameResult = win ? 1 : 2;
 
         if (win)
         {
-            _gameRepor.subjectIds.Add(1);
-            _gameRepor.subjectIds.Add(3);
-            if (_gameRepor.gameLevel == 2)
-                _gameRepor.subjectIds.Add(4);
+            _gameReport.subjectIds.Add(1);
+            _gameReport.subjectIds.Add(3);
+            if (_gameReport.gameLevel == 2)
+                _gameReport.subjectIds.Add(4);
         }
         else
         {
-            _gameRepor.subjectIds.Add(8);
+            _gameReport.subjectIds.Add(8);
         }
     }
 
     public static int RewardGoldNum()
     {
-        if (_gameRepor == null) return 0;
-        return _gameRepor.rewardGoldNum;
+        if (_gameReport == null) return 0;
+        return _gameReport.rewardGoldNum;
     }
 
     public static void RewardGoldNum(int gold)
     {
-        if (_gameRepor != null)
+        if (_gameReport != null)
         {
-            _gameRepor.gameLevel = 1;
-            _gameRepor.rewardGoldNum = gold;
+            _gameReport.gameLevel = 1;
+            _gameReport.rewardGoldNum = gold;
         }
     }
 
     public static void GameLevel(int level)
     {
-        _gameRepor.gameLevel = level;
+        _gameReport.gameLevel = level;
     }
 
     public static void Report(Action success = null, Action fail = null)
     {
-        if (_gameRepor != null)
-            Request.ReportGame(_gameRepor, success, fail);
-        _gameRepor = null;
+        if (_gameReport != null)
+            Request.ReportGame(_gameReport, success, fail);
+        _gameReport = null;
     }
 
-    public static void AddSpaceAction(int i)
+    public static void AddSpecialAction(int action)
     {
-        if (_gameRepor != null)
-            _gameRepor.specialAction.Add(i);
+        if (_gameReport != null)
+            _gameReport.specialAction.Add(action);
     }
 
     public static void AddVideo()
     {
-        if (_gameRepor != null)
+        if (_gameReport != null)
         {
-            _gameRepor.videoLookNum++;
-            _gameRepor.subjectIds.Add(6);
-            _gameRepor.subjectIds.Add(13);
+            _gameReport.videoLookNum++;
+            _gameReport.subjectIds.Add(6);
+            _gameReport.subjectIds.Add(13);
         }
     }
 
@@ -93,7 +93,7 @@ public class Game
         // 如果有动画,就播放门动画
         Request.GetMusic(delegate(List<int> data)
         {
-            _gameRepor = new GameReportRequest()
+            _gameReport = new GameReportRequest()
             {
                 gameLevel = 1
             };
@@ -107,7 +107,7 @@ public class Game
 
             EventMgr.Instance.Dispatch<GameStartEvent>(null);
 
-            Action a = delegate
+            Action startRound = delegate
             {
                 ViewMgr.Instance.CloseView<GameView>(true);
                 ViewMgr.Instance.OpenView2<GameInView>(ViewLayer.Base);
@@ -117,9 +117,9 @@ public class Game
                 gameState1.Enter(false, data, !anim);
             };
             if (anim)
-                Timer.Start(3.5f, a);
+                Timer.Start(3.5f, startRound);
             else
-                a();
+                startRound();
         }, delegate(JsonData data)
         {
             ShareAdExt.LoadAutoShowRewardAd(delegate(bool b)
@@ -146,8 +146,8 @@ public class Game
 
     public static void Restart()
     {
-        _gameRepor.videoLookNum++;
-        _gameRepor.specialAction.Add(3);
+        _gameReport.videoLookNum++;
+        _gameReport.specialAction.Add(3);
         var gs1 = (GameState1) Games[0];
         if (_curGame == 0)
             Games[_curGame].Enter(true);
@@ -157,7 +157,7 @@ public class Game
 
     public static void Next()
     {
-        _gameRepor.gameLevel = 2;
+        _gameReport.gameLevel = 2;
         _curGame = 1;
         IGame gameState2 = new GameState2();
         var gs1 = (GameState1) Games[0];
@@ -172,10 +172,10 @@ public class Game
         _curGame = 0;
         for (int i = 0; i <= 4; i++)
         {
-            var obj = GameObject.Find("LeadingDancer" + i);
-            if (obj != null)
+            var leadingDancer = GameObject.Find("LeadingDancer" + i);
+            if (leadingDancer != null)
             {
-                UnityEngine.Object.Destroy(obj);
+                UnityEngine.Object.Destroy(leadingDancer);
             }
         }
     }
@@ -247,31 +247,31 @@ public class GameState2 : GameState1
 
         rightSelected = Utils.Random(0, WayCount - 1);
 
-        var has = new List<string>();
+        var usedAnswers = new List<string>();
         for (int i = 0; i < WayCount; i++)
         {
             if (i == rightSelected)
                 texts.Insert(i, music.singer);
             else
             {
-                var all = new List<string>();
+                var candidates = new List<string>();
                 music.jam_answer.singer.ForEach(delegate(string s)
                 {
-                    if (has.IndexOf(s) < 0 && !string.IsNullOrEmpty(s))
-                        all.Add(s);
+                    if (usedAnswers.IndexOf(s) < 0 && !string.IsNullOrEmpty(s))
+                        candidates.Add(s);
                 });
-                if (all.Count <= 0)
+                if (candidates.Count <= 0)
                     musics.ForEach(delegate(SystemMusic s)
                     {
-                        if (!string.IsNullOrEmpty(s.singer) && has.IndexOf(s.singer) < 0 && s.singer != music.singer)
-                            all.Add(s.singer);
+                        if (!string.IsNullOrEmpty(s.singer) && usedAnswers.IndexOf(s.singer) < 0 && s.singer != music.singer)
+                            candidates.Add(s.singer);
                     });
 
-                var ss = all[Utils.Random(0, all.Count - 1)];
-                while (has.IndexOf(ss) >= 0)
-                    ss = all[Utils.Random(0, all.Count - 1)];
-                texts.Insert(i, ss);
-                has.Add(ss);
+                var answer = candidates[Utils.Random(0, candidates.Count - 1)];
+                while (usedAnswers.IndexOf(answer) >= 0)
+                    answer = candidates[Utils.Random(0, candidates.Count - 1)];
+                texts.Insert(i, answer);
+                usedAnswers.Add(answer);
             }
         }
 
@@ -294,8 +294,8 @@ public class GameState2 : GameState1
 
         if (gameAnim == null)
         {
-            var spop = new List<PlayerMono>(otherPlayers.ToArray()) {player};
-            gameAnim = new GameAnim1(spop, texts, selectes);
+            var animPlayers = new List<PlayerMono>(otherPlayers.ToArray()) {player};
+            gameAnim = new GameAnim1(animPlayers, texts, selectes);
         }
 
         Selected = -1;
@@ -309,24 +309,24 @@ public class GameState2 : GameState1
         //开始游戏动画
         gameAnim.StartAnim2(delegate
         {
-            var randomway = new List<string>();
+            var takenPoints = new List<string>();
             otherPlayers.ForEach(delegate(PlayerMono p)
             {
                 if (p.isDown || !p.wayPlayer) return;
 
                 p.Reset();
-                var ways = -1;
+                var way = -1;
                 while (true)
                 {
-                    ways = Utils.Random(0, WayCount - 1);
-                    var bound = Find("PlayerPoints/" + (ways + 1)).transform;
+                    way = Utils.Random(0, WayCount - 1);
+                    var bound = Find("PlayerPoints/" + (way + 1)).transform;
                     var range = Utils.Random(0, bound.childCount - 1);
-                    var key = ways + "_" + range;
-                    if (randomway.FindIndex(delegate(string s) { return s == key; }) < 0)
+                    var key = way + "_" + range;
+                    if (takenPoints.FindIndex(delegate(string s) { return s == key; }) < 0)
                     {
-                        randomway.Add(key);
-                        p.wayIndex = ways;
-                        p.initWayIndex = ways;
+                        takenPoints.Add(key);
+                        p.wayIndex = way;
+                        p.initWayIndex = way;
                         p.wayCount = WayCount;
                         var pos = bound.GetChild(range).position;
                         pos.y = 2.5f;
@@ -338,15 +338,15 @@ public class GameState2 : GameState1
                 }
             });
 
-            var selected = player.wayIndex;
-            while (selected == player.wayIndex)
-                selected = Utils.Random(0, WayCount - 1);
+            var newWay = player.wayIndex;
+            while (newWay == player.wayIndex)
+                newWay = Utils.Random(0, WayCount - 1);
 
-            this.selected = selected;
-            var pP = Find("Player" + (this.selected + 1)).transform.position;
+            this.selected = newWay;
+            var playerPoint = Find("Player" + (this.selected + 1)).transform.position;
             player.wayIndex = this.selected;
             player.wayCount = WayCount;
-            player.Jump(pP, 4, 0.3f, delegate
+            player.Jump(playerPoint, 4, 0.3f, delegate
                 {
                     player.Dance();
                     Ready();
@@ -391,18 +391,18 @@ public class GameState2 : GameState1
                 {
                     GameObject go = raycastHit.collider.gameObject;
                     Debug.Log("click object name is " + go.name);
-                    var strs = go.name.Split('_');
-                    var s = int.Parse(strs[strs.Length - 1]) - 1;
-                    var has = false;
+                    var nameParts = go.name.Split('_');
+                    var clickedWay = int.Parse(nameParts[nameParts.Length - 1]) - 1;
+                    var isOpenWay = false;
                     for (var i = 0; i < ways.Count; i++)
                     {
-                        if (ways[i] != s) continue;
+                        if (ways[i] != clickedWay) continue;
 
-                        has = true;
+                        isOpenWay = true;
                         break;
                     }
 
-                    if (!has) return;
+                    if (!isOpenWay) return;
 
                     if (!hasClick)
                     {
@@ -414,8 +414,8 @@ public class GameState2 : GameState1
                     }
 
                     hasClick = true;
-                    selected = s;
-                    player.Jump(s, delegate { Selected = s; }, true);
+                    selected = clickedWay;
+                    player.Jump(clickedWay, delegate { Selected = clickedWay; }, true);
                 }
             }
         }
@@ -446,11 +446,11 @@ public class GameState2 : GameState1
         {
             SoundMgr.Instance.PlayEff("win");
             //计算奖励
-            var a = Utils.Random(GameConfig.Instance.game2AwardDown, GameConfig.Instance.game2AwardUp);
+            var gold = Utils.Random(GameConfig.Instance.game2AwardDown, GameConfig.Instance.game2AwardUp);
             //游戏结果
-            Game.GameResult(music.id, true, a);
+            Game.GameResult(music.id, true, gold);
             // 游戏胜利
-            ViewMgr.Instance.OpenView<GameWin2>(a);
+            ViewMgr.Instance.OpenView<GameWin2>(gold);
         }
         else
         {
@@ -553,21 +553,21 @@ public class GameState1 : IGame
             ways.Add(i - 1);
         }
 
-        Transform all = Find("PlayerPoints").transform;
-        List<Transform> als = new List<Transform>();
-        for (int i = 0; i < all.childCount; i++)
+        Transform pointRoot = Find("PlayerPoints").transform;
+        List<Transform> points = new List<Transform>();
+        for (int i = 0; i < pointRoot.childCount; i++)
         {
-            Transform t = all.GetChild(i);
-            for (int j = 0; j < t.childCount; j++)
-                als.Add(t.GetChild(j));
+            Transform wayPoints = pointRoot.GetChild(i);
+            for (int j = 0; j < wayPoints.childCount; j++)
+                points.Add(wayPoints.GetChild(j));
         }
 
-        var otherCount = Utils.Random(als.Count - 4, als.Count - 1);
+        var otherCount = Utils.Random(points.Count - 4, points.Count - 1);
         //添加其他玩家
         for (int i = 0; i < otherCount; i++)
         {
-            var index = Utils.Random(0, als.Count - 1);
-            Transform child = als[index];
+            var index = Utils.Random(0, points.Count - 1);
+            Transform child = points[index];
 
             var otherPlayer = new PlayerMono(
                 false,
@@ -577,20 +577,20 @@ public class GameState1 : IGame
                 true);
 
             otherPlayers.Add(otherPlayer);
-            als.RemoveAt(index);
+            points.RemoveAt(index);
         }
 
         // 卡位的NPC
         for (int i = 1; i <= 3; i++)
         {
-            Transform all2 = GameObject.Find("dancers/" + i).transform;
-            for (int j = 0; j < all2.childCount; j++)
+            Transform dancerRoot = GameObject.Find("dancers/" + i).transform;
+            for (int j = 0; j < dancerRoot.childCount; j++)
             {
                 var otherPlayer = new PlayerMono(
                     false,
                     WayCount,
                     i - 1,
-                    all2.GetChild(j).position,
+                    dancerRoot.GetChild(j).position,
                     false);
                 otherPlayers.Add(otherPlayer);
             }
@@ -626,41 +626,41 @@ public class GameState1 : IGame
             musics.RemoveAt(musicRandom);
 
             rightSelected = Utils.Random(0, WayCount - 1);
-            var has = new List<string>();
+            var usedAnswers = new List<string>();
             for (int i = 0; i < WayCount; i++)
             {
                 if (i == rightSelected)
                     texts.Insert(i, music.song_title);
                 else
                 {
-                    var all = new List<string>();
+                    var candidates = new List<string>();
                     music.jam_answer.title.ForEach(delegate(string s)
                     {
-                        if (has.IndexOf(s) < 0 && !string.IsNullOrEmpty(s))
-                            all.Add(s);
+                        if (usedAnswers.IndexOf(s) < 0 && !string.IsNullOrEmpty(s))
+                            candidates.Add(s);
                     });
-                    if (all.Count <= 0)
+                    if (candidates.Count <= 0)
                         musics.ForEach(delegate(SystemMusic s)
                         {
-                            if (!string.IsNullOrEmpty(s.song_title) && has.IndexOf(s.song_title) < 0 && s.song_title != music.song_title)
-                                all.Add(s.song_title);
+                            if (!string.IsNullOrEmpty(s.song_title) && usedAnswers.IndexOf(s.song_title) < 0 && s.song_title != music.song_title)
+                                candidates.Add(s.song_title);
                         });
 
-                    var ss = all[Utils.Random(0, all.Count - 1)];
-                    while (has.IndexOf(ss) >= 0)
-                        ss = all[Utils.Random(0, all.Count - 1)];
-                    texts.Insert(i, ss);
-                    has.Add(ss);
+                    var answer = candidates[Utils.Random(0, candidates.Count - 1)];
+                    while (usedAnswers.IndexOf(answer) >= 0)
+                        answer = candidates[Utils.Random(0, candidates.Count - 1)];
+                    texts.Insert(i, answer);
+                    usedAnswers.Add(answer);
                 }
             }
 
-            var spop = new List<PlayerMono>(otherPlayers.ToArray());
-            spop.Insert(5, player);
-            gameAnim = new GameAnim1(spop, texts, selectes);
+            var animPlayers = new List<PlayerMono>(otherPlayers.ToArray());
+            animPlayers.Insert(5, player);
+            gameAnim = new GameAnim1(animPlayers, texts, selectes);
         }
 
-        bool c = true;
-        if (parameters.Length > 2) c = (bool)parameters[2];
+        bool needCameraAnim = true;
+        if (parameters.Length > 2) needCameraAnim = (bool)parameters[2];
 
 
         hasClick = false;
@@ -696,18 +696,18 @@ public class GameState1 : IGame
 
         if (restart)
         {
-            var nomalWay = ways[Utils.Random(0, ways.Count - 1)];
+            var reviveWay = ways[Utils.Random(0, ways.Count - 1)];
             DOTween.Kill(player.transform);
             player.transform.position = Find("fuhuoPoint").transform.position;
-            player.Jump(Find("Player" + (nomalWay + 1)).transform.position, 8, 2, delegate
+            player.Jump(Find("Player" + (reviveWay + 1)).transform.position, 8, 2, delegate
             {
-                selected = nomalWay;
+                selected = reviveWay;
                 player.Dance();
                 StartGame();
             });
         }
         else
-            gameAnim.StartAnim(StartGame, c);
+            gameAnim.StartAnim(StartGame, needCameraAnim);
     }
 
 
@@ -753,17 +753,17 @@ public class GameState1 : IGame
                 {
                     GameObject go = raycastHit.collider.gameObject;
                     Debug.Log("click object name is " + go.name);
-                    var strs = go.name.Split('_');
-                    var s = int.Parse(strs[strs.Length - 1]) - 1;
-                    var has = false;
+                    var nameParts = go.name.Split('_');
+                    var clickedWay = int.Parse(nameParts[nameParts.Length - 1]) - 1;
+                    var isOpenWay = false;
                     for (var i = 0; i < ways.Count; i++)
                     {
-                        if (ways[i] != s) continue;
-                        has = true;
+                        if (ways[i] != clickedWay) continue;
+                        isOpenWay = true;
                         break;
                     }
 
-                    if (!has) return;
+                    if (!isOpenWay) return;
                     if (!hasClick)
                     {
                         efShuzi01.gameObject.SetActive(true);
@@ -774,8 +774,8 @@ public class GameState1 : IGame
                     }
 
                     hasClick = true;
-                    selected = s;
-                    player.Jump(s, delegate { Selected = s; }, true);
+                    selected = clickedWay;
+                    player.Jump(clickedWay, delegate { Selected = clickedWay; }, true);
                 }
             }
         }
@@ -807,18 +807,18 @@ public class GameState1 : IGame
         {
             SoundMgr.Instance.PlayEff("win");
             //计算奖励
-            var a = Utils.Random(GameConfig.Instance.game1AwardDown, GameConfig.Instance.game1AwardUp);
+            var gold = Utils.Random(GameConfig.Instance.game1AwardDown, GameConfig.Instance.game1AwardUp);
 
             //游戏结果
-            Game.GameResult(music.id, true, a);
+            Game.GameResult(music.id, true, gold);
             // 游戏胜利
-            ViewMgr.Instance.OpenView<GameWin1>(a);
+            ViewMgr.Instance.OpenView<GameWin1>(gold);
         }
         else
         {
             SoundMgr.Instance.PlayEff("fail");
             //计算奖励
-            var a = Utils.Random(GameConfig.Instance.game1AwardDown, GameConfig.Instance.game1AwardUp);
+            var gold = Utils.Random(GameConfig.Instance.game1AwardDown, GameConfig.Instance.game1AwardUp);
 
             ViewMgr.Instance.OpenView<GameFail1>();
             // 游戏失败

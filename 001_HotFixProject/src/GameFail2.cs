@@ -54,7 +54,7 @@ public class GameFail2 : ViewBase
                 {
                     Request.VideoReport(Request.VideoType.GameFailBuchang);
                     Game.AddVideo();
-                    Game.AddSpaceAction(1);
+                    Game.AddSpecialAction(1);
                     Game.GameLevel(1);
                 }
                 ShowBtn2();

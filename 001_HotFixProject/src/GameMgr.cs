@@ -60,9 +60,9 @@ public class GameMgr
     public static string MD5Encrypt(string password)
     {
         using MD5CryptoServiceProvider md5CryptoServiceProvider = new MD5CryptoServiceProvider();
-        byte[] psddata = md5CryptoServiceProvider.ComputeHash(Encoding.GetEncoding("utf-8").GetBytes(password));
+        byte[] hashBytes = md5CryptoServiceProvider.ComputeHash(Encoding.GetEncoding("utf-8").GetBytes(password));
         StringBuilder builder = new StringBuilder();
-        foreach (byte t in psddata)
+        foreach (byte t in hashBytes)
         {
             builder.Append(t.ToString("x2"));
         }
@@ -78,10 +78,10 @@ public class GameMgr
 
     public void Login(WXUser user = null)
     {
-        string did = SystemInfo.deviceUniqueIdentifier;
+        string deviceId = SystemInfo.deviceUniqueIdentifier;
         Request.Login(new LoginRequestData
         {
-            code = did,
+            code = deviceId,
             token = "",
             type = Application.platform == RuntimePlatform.IPhonePlayer
                 ? 2

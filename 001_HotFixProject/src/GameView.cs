@@ -28,7 +28,7 @@ public class GameView : ViewBase
     private Transform _head, _power, _cash, _gold;
     private Vector2 _startPos, _hongBaoPos, _taskPos, _signPos, _shopPos, _shuiGuojiPos, _headPos, _powerPos, _cashPos, _goldPos;
     private bool _hideHongBao;
-    private Tween _tween1, _tween2;
+    private Tween _shakePositionTween, _shakeScaleTween;
     private Timer _timer;
 
     public override void InitUIMono(BaseMonoBehaviour uiMono)
@@ -232,22 +232,22 @@ public class GameView : ViewBase
         }
     }
 
-    private void BtnTween(bool isOpen, Type t)
+    private void BtnTween(bool isOpen, Type viewType)
     {
         int buttonIndex = -1;
-        if (t != null)
+        if (viewType != null)
         {
-            if (t == typeof(Sign2View))
+            if (viewType == typeof(Sign2View))
                 buttonIndex = 0;
-            else if (t == typeof(DailyTaskView))
+            else if (viewType == typeof(DailyTaskView))
                 buttonIndex = 1;
-            else if (t == typeof(ShopView))
+            else if (viewType == typeof(ShopView))
                 buttonIndex = 2;
-            else if (t == typeof(TurnTableView))
+            else if (viewType == typeof(TurnTableView))
                 buttonIndex = 4;
                 
 
-            if (buttonIndex < 0 && t != typeof(OnLineView) && t != typeof(AccountInfoView) && t!= typeof(WithdrawView))
+            if (buttonIndex < 0 && viewType != typeof(OnLineView) && viewType != typeof(AccountInfoView) && viewType!= typeof(WithdrawView))
                 return;
 
             buttonIndex = buttonIndex == 4 ? -1 : buttonIndex;
@@ -259,8 +259,8 @@ public class GameView : ViewBase
         if (isOpen)
         {
             _hideHongBao = true;
-            _tween1?.Kill();
-            _tween2?.Kill();
+            _shakePositionTween?.Kill();
+            _shakeScaleTween?.Kill();
             _onlineBtn.transform.localScale = Vector3.one;
             //按钮
             _signBtn.GetComponent<RectTransform>().DOAnchorPosX(exitPos, time).SetEase(Ease.InBack);
@@ -271,7 +271,7 @@ public class GameView : ViewBase
             _onlineBtn.GetComponent<RectTransform>().DOAnchorPosX(-exitPos, time).SetEase(Ease.InBack);
             _startBtn.GetComponent<RectTransform>().DOAnchorPosY(-exitPos, time).SetEase(Ease.InBack);
             //头部
-            if (t != null)
+            if (viewType != null)
             {
                 _head.GetComponent<RectTransform>().DOAnchorPosY(200, time).SetEase(Ease.OutBack);
                 _power.GetComponent<RectTransform>().DOAnchorPosY(200, time).SetEase(Ease.OutBack);
@@ -313,14 +313,14 @@ public class GameView : ViewBase
 
     private void UIOpenHandle(object o, IEvent e)
     {
-        var eve = (UIOpenEvent) e;
-        BtnTween(true, eve.ui.GetType());
+        var openEvent = (UIOpenEvent) e;
+        BtnTween(true, openEvent.ui.GetType());
     }
 
     private void UICloseHandle(object o, IEvent e)
     {
-        var eve = (UICloseEvent) e;
-        BtnTween(false, eve.ui.GetType());
+        var closeEvent = (UICloseEvent) e;
+        BtnTween(false, closeEvent.ui.GetType());
     }
 
     private void GameStartHandle(object o, IEvent e)
@@ -340,8 +340,8 @@ public class GameView : ViewBase
         _gold.GetComponent<RectTransform>().DOAnchorPosY(500, time).SetEase(Ease.OutBack);
 
         _hideHongBao = true;
-        _tween1?.Kill();
-        _tween2?.Kill();
+        _shakePositionTween?.Kill();
+        _shakeScaleTween?.Kill();
     }
 
     private void GameEndHandle(object o, IEvent e)
@@ -371,24 +371,24 @@ public class GameView : ViewBase
     {
         if (_onlineText == null)
             return;
-        long time = (Player.Instance.OnlineTime - Utils.GetTime(DateTime.Now)) / 1000;
-        if (time <= 0)
+        long secondsLeft = (Player.Instance.OnlineTime - Utils.GetTime(DateTime.Now)) / 1000;
+        if (secondsLeft <= 0)
         {
             _onlineText.text = "立即领取";
             if (!_hideHongBao
-                && (_tween1 == null || !_tween1.active || _tween1.IsComplete()))
+                && (_shakePositionTween == null || !_shakePositionTween.active || _shakePositionTween.IsComplete()))
             {
-                _tween1 = _onlineBtn.transform.DOShakePosition(1f, 0.2f);
-                _tween2 = _onlineBtn.transform.DOShakeScale(1f, 0.2f);
+                _shakePositionTween = _onlineBtn.transform.DOShakePosition(1f, 0.2f);
+                _shakeScaleTween = _onlineBtn.transform.DOShakeScale(1f, 0.2f);
             }
 
             return;
         }
 
-        float min = Mathf.Floor(time / 60f);
-        float tenS = Mathf.Floor((time - min * 60f) / 10f);
-        float dot = time - min * 60f - tenS * 10f;
-        _onlineText.text = min + ":" + tenS + dot;
+        float minutes = Mathf.Floor(secondsLeft / 60f);
+        float tens = Mathf.Floor((secondsLeft - minutes * 60f) / 10f);
+        float ones = secondsLeft - minutes * 60f - tens * 10f;
+        _onlineText.text = minutes + ":" + tens + ones;
     }
 
     protected override void OnDestroy()

@@ -67,7 +67,7 @@ public class GameWin1 : ViewBase
             {
                 Request.VideoReport(Request.VideoType.GameWin);
                 Game.AddVideo(); 
-                Game.AddSpaceAction(2);
+                Game.AddSpecialAction(2);
             }
 
             Action showNextBtn = () =>

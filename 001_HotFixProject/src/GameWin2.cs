@@ -71,7 +71,7 @@ public class GameWin2 : ViewBase
 					var text = _goldText.text + " x2";
 					_goldText.DOText(text,0.2f);
 					Game.AddVideo();
-					Game.AddSpaceAction(2);
+					Game.AddSpecialAction(2);
 				}
 				ShowBtn2();
 			});

@@ -15,7 +15,7 @@ public class HongBaoView : ViewBase
     }
     protected override void OnEnable()
     {
-        var r = Utils.Random(GameConfig.Instance.gameWinDown, GameConfig.Instance.gameWinUp);
+        var cash = Utils.Random(GameConfig.Instance.gameWinDown, GameConfig.Instance.gameWinUp);
         btn1.onClick.AddListener(() =>
         {
             SoundMgr.Instance.PlayBtnClick();
@@ -23,7 +23,7 @@ public class HongBaoView : ViewBase
             {
                 if (b)
                 {
-                    Request.HongBao(r, Done, Done);
+                    Request.HongBao(cash, Done, Done);
                 }
                 else
                 {

@@ -9,7 +9,7 @@ using UnityEngine;
 public interface IViewBase
 {
     void Show(params object[] parameters);
-    void Hide(bool destory);
+    void Hide(bool isDestroy);
 
     void InitUIMono(BaseMonoBehaviour uiMono);
 }

@@ -142,7 +142,7 @@ public class Player : EventDispatcher
 
     private int _curLaoMusic;
 
-    private int _maxLoadMusic;
+    private int _maxLaoMusic;
 
     /// <summary>
     /// 当前影视乐曲
@@ -302,12 +302,12 @@ public class Player : EventDispatcher
         }
     }
 
-    public int MaxLoadMusic
+    public int MaxLaoMusic
     {
-        get => _maxLoadMusic;
+        get => _maxLaoMusic;
         set
         {
-            _maxLoadMusic = value;
+            _maxLaoMusic = value;
             DispatchDataUpdate();
         }
     }

@@ -49,15 +49,15 @@ public class Request
 
     public static void OnlineAward(bool whetherVideo, Action success, Action fail, bool showErrMsg = true)
     {
-        requestOnlineAward(false, whetherVideo, success, fail, showErrMsg);
+        RequestOnlineAward(false, whetherVideo, success, fail, showErrMsg);
     }
 
     public static void GetOnlineAward(Action success, Action fail, bool showErrMsg = true)
     {
-        requestOnlineAward(true, false, success, fail, showErrMsg);
+        RequestOnlineAward(true, false, success, fail, showErrMsg);
     }
 
-    static void requestOnlineAward(bool isGet, bool video, Action success, Action fail, bool showErrMsg = true)
+    static void RequestOnlineAward(bool isGet, bool video, Action success, Action fail, bool showErrMsg = true)
     {
         TaskRequest data = new TaskRequest()
         {
@@ -103,9 +103,9 @@ public class Request
         }, delegate { if (fail != null) fail(); });
     }
 
-    public static void ReportGame(GameReportRequest _gameRepor, Action success, Action fail)
+    public static void ReportGame(GameReportRequest report, Action success, Action fail)
     {
-        Post(NetConfig.ReportGame, JsonMapper.ToJson(_gameRepor), delegate (JsonData data)
+        Post(NetConfig.ReportGame, JsonMapper.ToJson(report), delegate (JsonData data)
         {
             Player.Instance.Gold = int.Parse(data.ToString());
             if (success != null)
@@ -113,12 +113,12 @@ public class Request
         }, delegate { if (fail != null) fail(); });
     }
 
-    public static void HongBao(int gold, Action success, Action fail)
+    public static void HongBao(int cash, Action success, Action fail)
     {
-        GameReportRequest _gameRepor = new GameReportRequest();
-        _gameRepor.rewardCashNum = gold;
-        Debug.Log("Request => HongBao => " + gold);
-        Post(NetConfig.HongBao, JsonMapper.ToJson(_gameRepor), delegate (JsonData data)
+        GameReportRequest report = new GameReportRequest();
+        report.rewardCashNum = cash;
+        Debug.Log("Request => HongBao => " + cash);
+        Post(NetConfig.HongBao, JsonMapper.ToJson(report), delegate (JsonData data)
         {
             Debug.Log("Request => HongBao => step1");
             Player.Instance.Cash = int.Parse(data["cashNum"].ToString());
@@ -142,18 +142,18 @@ public class Request
             shop.RefreshNum = int.Parse(result["refreshNum"].ToString());
             shop.Time = long.Parse(result["nextRefreshTime"].ToString());
 
-            JsonData ds = result["merchandiseList"];
-            foreach (JsonData d in ds)
+            JsonData merchandiseList = result["merchandiseList"];
+            foreach (JsonData merchandise in merchandiseList)
             {
                 ShopItem item = new ShopItem();
-                item.Id = int.Parse(d["id"].ToString());
-                item.Name = d["merchandiseName"].ToString();
-                item.Icon = d["merchandiseImage"].ToString();
-                item.AwardType = int.Parse(d["merchandiseType"].ToString());
-                item.AwardNum = int.Parse(d["merchandiseNum"].ToString());
-                item.BuyType = int.Parse(d["consumeMoneyType"].ToString());
-                item.BuyNum = int.Parse(d["consumeMoneyNum"].ToString());
-                item.IsBuy = int.Parse(d["isBuy"].ToString()) == 1;
+                item.Id = int.Parse(merchandise["id"].ToString());
+                item.Name = merchandise["merchandiseName"].ToString();
+                item.Icon = merchandise["merchandiseImage"].ToString();
+                item.AwardType = int.Parse(merchandise["merchandiseType"].ToString());
+                item.AwardNum = int.Parse(merchandise["merchandiseNum"].ToString());
+                item.BuyType = int.Parse(merchandise["consumeMoneyType"].ToString());
+                item.BuyNum = int.Parse(merchandise["consumeMoneyNum"].ToString());
+                item.IsBuy = int.Parse(merchandise["isBuy"].ToString()) == 1;
                 shop.Items.Add(item);
             }
             Player.Instance.Shop = shop;
@@ -215,7 +215,7 @@ public class Request
                 list.Add(task);
             }
             Player.Instance.TaskList = list;
-            Player.Instance.AwardTask = list.Find(t => t.taskState == 1) != null;
+            Player.Instance.AwardTask = list.Find(t => t.taskState == (int)DailyTaskView.TaskState.TOGET) != null;
             if (success != null) success(result);
         }, delegate (JsonData data) { if (fail != null) fail(data); });
     }
@@ -293,13 +293,13 @@ public class Request
         Post(NetConfig.MusicRecord, null, delegate(JsonData result)
         {
             MusicRecord record = new MusicRecord();
-            foreach (JsonData r in result)
+            foreach (JsonData row in result)
             {
-                int id = r["id"] == null ? 0 : int.Parse(r["id"].ToString());
-                int userId = r["userId"] == null ? 0 : int.Parse(r["userId"].ToString());
-                int errorNum = r["errorNum"] == null ? 0 : int.Parse(r["errorNum"].ToString());
-                int successNum = r["successNum"] == null ? 0 : int.Parse(r["successNum"].ToString());
-                int type = int.Parse(r["questionBankTypeId"].ToString());
+                int id = row["id"] == null ? 0 : int.Parse(row["id"].ToString());
+                int userId = row["userId"] == null ? 0 : int.Parse(row["userId"].ToString());
+                int errorNum = row["errorNum"] == null ? 0 : int.Parse(row["errorNum"].ToString());
+                int successNum = row["successNum"] == null ? 0 : int.Parse(row["successNum"].ToString());
+                int type = int.Parse(row["questionBankTypeId"].ToString());
                 RecordItem item = new RecordItem() { Id = id, userId = userId, ErrorNum = errorNum, 
                     SuccessNum = successNum, QuestionBankTypeId = (MusicType)type };
                 record.Records.Add(item);
@@ -309,7 +309,7 @@ public class Request
         }, delegate { if (fail != null) fail(); });
     }
 
-    public static void RequsetWithdrawInfos(Action<WithdrawData> success, Action fail)
+    public static void RequestWithdrawInfos(Action<WithdrawData> success, Action fail)
     {
         Post(NetConfig.PayMentInfo, null, delegate(JsonData result)
         {
@@ -334,18 +334,18 @@ public class Request
                 WithdrawSum = result["sum"] == null ? 0 : float.Parse(result["sum"].ToString()),
                 WithdrawInfos = infos
             };
-            foreach (JsonData c in current)
+            foreach (JsonData condition in current)
             {
-                JsonData status1 = c["status"];
-                if (withdraw.Condition == null && status1 != null && int.Parse(status1.ToString()) == 0)
-                    withdraw.Condition = "请先完成 " + c["taskName"].ToString() + " !";
+                JsonData status = condition["status"];
+                if (withdraw.Condition == null && status != null && int.Parse(status.ToString()) == 0)
+                    withdraw.Condition = "请先完成 " + condition["taskName"].ToString() + " !";
             }
             if(success != null)
                 success(withdraw);
         }, delegate { if(fail != null) fail(); });
     }
 
-    public static void RequsetWithdrawMoney(string playtoken, Action success, Action<string> fail)
+    public static void RequestWithdrawMoney(string playtoken, Action success, Action<string> fail)
     {
         Post(NetConfig.WithdrawMoney, playtoken, delegate(JsonData result)
         {
@@ -385,13 +385,9 @@ public class Request
         };
     }
 
-    public static void RequsetWithdrawState(int merchId, Action<WithdrawStatus> success, Action fail)
+    public static void RequestWithdrawState(int merchId, Action<WithdrawStatus> success, Action fail)
     {
         Debug.Log(string.Format("RequsetWithdrawState merchId:{0}", merchId));
-        RequsetWithdrawState rws = new RequsetWithdrawState()
-        {
-            merchId = merchId,
-        };
         Post(NetConfig.WithdrawState, merchId.ToString(), delegate(JsonData result)
         {
             WithdrawStatus status = ConvertToWithdrawStatus(result);
@@ -404,7 +400,7 @@ public class Request
         });
     }
 
-    public static void RequsetWithdrawHistory(Action<WithdrawStatus[]> success, Action fail)
+    public static void RequestWithdrawHistory(Action<WithdrawStatus[]> success, Action fail)
     {
         Get(NetConfig.WithdrawHistory, delegate(JsonData result)
         {
@@ -463,7 +459,7 @@ public class Request
         TurnTableDouble, //转盘翻倍
         TurnTableCash, //转盘提现
         TurnTableDebris, //转盘碎片
-        ShopRefesh, //商店刷新
+        ShopRefresh, //商店刷新
     }
 
     public static void UserChips(Action<JsonData> success, Action<JsonData> fail)
@@ -572,12 +568,12 @@ public class Request
         byte[] data = null;
         if (uwr.uploadHandler != null)
             data = uwr.uploadHandler.data;
-        var _result = uwr.downloadHandler.text;
-        var isNE = uwr.isNetworkError;
-        var isHE = uwr.isHttpError;
+        var responseText = uwr.downloadHandler.text;
+        var isNetworkError = uwr.isNetworkError;
+        var isHttpError = uwr.isHttpError;
         uwr.Dispose();
         
-        if (isNE)
+        if (isNetworkError)
         {
             WaitView.Hide();
             ConfirmView.ShowMsg("网络开了一个小差,是否重试?", delegate
@@ -589,18 +585,18 @@ public class Request
             }, null);
             yield break;
         }
-        if (isHE)
+        if (isHttpError)
         {
             WaitView.Hide();
             fail?.Invoke(null);
             yield break;
         }
 
-        Debug.Log(url + "=> data =>" + _result);
+        Debug.Log(url + "=> data =>" + responseText);
 
-        JsonData _data = JsonMapper.ToObject(_result);
+        JsonData response = JsonMapper.ToObject(responseText);
         WaitView.Hide();
-        int code = int.Parse(_data["code"].ToString());
+        int code = int.Parse(response["code"].ToString());
         if (code == 401)
         {
             ReferToken();
@@ -619,11 +615,11 @@ public class Request
         if (code != 1)
         {
             if(showErrMsg)
-                Tips.ShowMsg(_data["message"].ToString());
-            fail?.Invoke(_data);
+                Tips.ShowMsg(response["message"].ToString());
+            fail?.Invoke(response);
             yield break;
         }
-        success?.Invoke(_data["data"]);
+        success?.Invoke(response["data"]);
     }
 }
 

@@ -188,7 +188,7 @@ public class ShopView : ViewBase
             SoundMgr.Instance.PlayBtnClick();
             ShareAdExt.LoadAutoShowRewardAd((b) => {
                 if (b) {
-                    Request.VideoReport(Request.VideoType.ShopRefesh);
+                    Request.VideoReport(Request.VideoType.ShopRefresh);
                 }
                 Request.RefreshShop(b, () =>
                 {

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 public class Tips : ViewBase
 {
-    private static readonly Stack<Tips> _list = new Stack<Tips>();
+    private static readonly Stack<Tips> _pool = new Stack<Tips>();
     private static Tips instance;
     protected Image image;
     protected RectTransform rectTransform;
@@ -15,13 +15,13 @@ public class Tips : ViewBase
 
     public static void ShowMsg(string msg)
     {
-        if (_list.Count <= 0)
+        if (_pool.Count <= 0)
         {
             Load();
         }
 
-        var item = _list.Pop();
-        item.Show(msg);
+        var tip = _pool.Pop();
+        tip.Show(msg);
     }
 
     private static void Load()
@@ -44,7 +44,7 @@ public class Tips : ViewBase
 
                 var view = new Tips();
                 view.InitUIMono(mono);
-                _list.Push(view);
+                _pool.Push(view);
             }
         });
     }
@@ -75,16 +75,16 @@ public class Tips : ViewBase
         text.text = parameters.Length >= 1 ? (string) parameters[0] : "";
         rectTransform.anchoredPosition = Vector2.zero;
         gameObject.SetActive(true);
-        image.color = new Color(1, 1, 1, 1);
+        image.color = Color.white;
         image.DOFade(0, 2f);
         rectTransform.DOAnchorPosY(300, 2f).onComplete = () =>
         {
             gameObject.SetActive(false);
-            _list.Push(this);
+            _pool.Push(this);
         };
     }
 
-    public override void Hide(bool destory = false)
+    public override void Hide(bool isDestroy = false)
     {
         gameObject.SetActive(false);
     }

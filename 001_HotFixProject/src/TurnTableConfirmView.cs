@@ -41,7 +41,7 @@ public class TurnTableConfirmView : ViewBase
 
         if (isGetAward)
         {
-            Action action =() =>
+            Action showAward =() =>
                 {
                     UIAnimKit.GoodsType goodsType = UIAnimKit.GoodsType.Other;
                     if (data.awardType == 1)
@@ -57,7 +57,7 @@ public class TurnTableConfirmView : ViewBase
                     this.action?.Invoke();
                 };
 
-            Request.TurntableLottery(data.id, (result) => action.Invoke(), (result) =>
+            Request.TurntableLottery(data.id, (result) => showAward.Invoke(), (result) =>
             {
                 ViewMgr.Instance.CloseView<TurnTableConfirmView>(true);
                 this.action?.Invoke();

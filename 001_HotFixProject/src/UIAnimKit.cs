@@ -48,10 +48,10 @@ public class UIAnimKit
         if (dest == null) return;
 
         // The counter position goes to screen space through the UI camera and back onto src's
-        // plane as temp2, the end point of every copy.
-        Vector2 temp = RectTransformUtility.WorldToScreenPoint(ViewMgr.Instance.UICamera, dest.position);
-        Vector3 temp2;
-        if (!RectTransformUtility.ScreenPointToWorldPointInRectangle(src, temp, ViewMgr.Instance.UICamera, out temp2))
+        // plane as targetPosition, the end point of every copy.
+        Vector2 screenPoint = RectTransformUtility.WorldToScreenPoint(ViewMgr.Instance.UICamera, dest.position);
+        Vector3 targetPosition;
+        if (!RectTransformUtility.ScreenPointToWorldPointInRectangle(src, screenPoint, ViewMgr.Instance.UICamera, out targetPosition))
             return;
         int count = multi ? 12 : 1;
         // The burst radius is twice the counter's larger side: an 80 by 60 counter gives 160.
@@ -62,12 +62,12 @@ public class UIAnimKit
         {
             prefab = new GameObject();
             RawImage image = prefab.AddComponent<RawImage>();
-            string name = $"UIRes/Commom/zise.png";
+            string name = "UIRes/Commom/zise.png";
 
             if (type == GoodsType.Cash)
-                name = $"UIRes/Commom/money.png";
+                name = "UIRes/Commom/money.png";
             else if (type == GoodsType.Power)
-                name = $"UIRes/Commom/tili.png";
+                name = "UIRes/Commom/tili.png";
             MonoSingleton<ResLoader>.Instance.Load(name, (res) =>
             {
                 if (res == null) return;
@@ -76,24 +76,24 @@ public class UIAnimKit
         }
         for (int i = 0; i < count; i++)
         {
-            Sequence s = DOTween.Sequence();
+            Sequence sequence = DOTween.Sequence();
             GameObject go = GameObject.Instantiate(prefab, ViewMgr.Instance.topLayer, true);
 
             if (multi)
             {
                 // 360 / count is integer division, 30 for twelve copies, so copy 3 aims at 90
-                // degrees times a random factor in [0, 2). A factor of 1 gives x = offset and y =
-                // 0.
+                // degrees, but x and y each multiply that angle by their own random factor in
+                // [0, 2): x = offset and y = 0 only when both factors are 1.
                 float x = Mathf.Sin(360 / count * i * Mathf.Deg2Rad * Utils.Random(0f, 2f)) * offset;
                 float y = Mathf.Cos(360 / count * i * Mathf.Deg2Rad * Utils.Random(0f, 2f)) * offset;
-                Vector3 temp3 = go.transform.localPosition;
-                temp3.x += x;
-                temp3.y += y;
-                s.Append(go.transform.DOLocalMove(temp3, 0.5f).SetEase(Ease.OutBack).SetDelay(Utils.Random(0, 0.2f)));
+                Vector3 burstPosition = go.transform.localPosition;
+                burstPosition.x += x;
+                burstPosition.y += y;
+                sequence.Append(go.transform.DOLocalMove(burstPosition, 0.5f).SetEase(Ease.OutBack).SetDelay(Utils.Random(0, 0.2f)));
             }
-            s.Append(go.transform.DOMove(temp2, 0.3f));
+            sequence.Append(go.transform.DOMove(targetPosition, 0.3f));
             int index = i;
-            s.onComplete = () =>
+            sequence.onComplete = () =>
             {
                 GameObject.Destroy(go);
                 if (type == GoodsType.Gold)

@@ -18,19 +18,19 @@ public class Utils
         return (float)random.NextDouble() * (max - min) + min;
     }
 
-    public static DateTime GetTime(long str)
+    public static DateTime GetTime(long timestamp)
     {
         DateTime retDate;
 
         // Thirteen digits are read as milliseconds and anything else as seconds, added to an epoch
         // set eight hours ahead.
-        if (str.ToString().Length == 13)
+        if (timestamp.ToString().Length == 13)
         {
-            retDate = new DateTime(1970, 1, 1, 8, 0, 0).AddMilliseconds(str);
+            retDate = new DateTime(1970, 1, 1, 8, 0, 0).AddMilliseconds(timestamp);
         }
         else
         {
-            retDate = new DateTime(1970, 1, 1, 8, 0, 0).AddSeconds(str);
+            retDate = new DateTime(1970, 1, 1, 8, 0, 0).AddSeconds(timestamp);
         }
 
         return retDate;
@@ -46,8 +46,6 @@ public class Utils
         DateTime dt = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0, 0));
         // There are 10000 ticks per millisecond, so the result is milliseconds from the epoch
         // converted to local time.
-        long result = (time.Ticks - dt.Ticks) / 10000;
-
-        return result;
+        return (time.Ticks - dt.Ticks) / TimeSpan.TicksPerMillisecond;
     }
 }

@@ -67,9 +67,9 @@ public class ViewBase : IViewBase
         transform.DOScale(1, 0.2f);
     }
 
-    public virtual void Hide(bool destory)
+    public virtual void Hide(bool isDestroy)
     {
-        if (destory)
+        if (isDestroy)
             UnityEngine.Object.DestroyImmediate(gameObject);
         else
             gameObject.SetActive(false);

@@ -50,10 +50,10 @@ class WaitView : ViewBase
         }
     }
 
-    public override void Hide(bool destory)
+    public override void Hide(bool isDestroy)
     {
         foreach (RectTransform item in _list)
             DOTween.Kill(item, false);
-        base.Hide(destory);
+        base.Hide(isDestroy);
     }
 }

@@ -40,7 +40,7 @@ public class WithdrawHistoryView : ViewBase
     protected override void OnEnable()
     {
         base.OnEnable();
-        Request.RequsetWithdrawHistory((WithdrawStatus[] result) =>
+        Request.RequestWithdrawHistory((WithdrawStatus[] result) =>
         {
             // The gameObject test goes through Unity's null comparison, so a reply arriving after
             // the view was destroyed is dropped.
@@ -123,10 +123,10 @@ public class WithdrawHistoryView : ViewBase
         public Action onClick;
         public Record(GameObject gameObject)
         {
-            Transform tranform = gameObject.transform;
-            MoneyText = tranform.Find("Money/Text").GetComponent<Text>();
-            TimeText = tranform.Find("Time/Text").GetComponent<Text>();
-            StatusText = tranform.Find("Status/Text").GetComponent<Text>();
+            Transform itemTransform = gameObject.transform;
+            MoneyText = itemTransform.Find("Money/Text").GetComponent<Text>();
+            TimeText = itemTransform.Find("Time/Text").GetComponent<Text>();
+            StatusText = itemTransform.Find("Status/Text").GetComponent<Text>();
 
             gameObject.GetComponent<Button>().onClick.AddListener(OnRecordClick);
         }

@@ -36,8 +36,8 @@ public class WithdrawInfoView : ViewBase
         base.Show(parameters);
         // The first parameter must be a boxed int; unboxing any other numeric type throws
         // InvalidCastException.
-        int orderId = (int)parameters[0];
-        Request.RequsetWithdrawState(orderId, (WithdrawStatus status) =>
+        int merchId = (int)parameters[0];
+        Request.RequestWithdrawState(merchId, (WithdrawStatus status) =>
         {
             // Money is in hundredths, so 2000 reads as 20 in the submission text.
             startItem.SetData(status.PlayTime, string.Format("{0}元提现申请已提交", status.Money / 100.0f));
@@ -72,11 +72,11 @@ public class WithdrawInfoView : ViewBase
 
         public StateItem(GameObject gameObject)
         {
-            Transform tranform = gameObject.transform;
+            Transform itemTransform = gameObject.transform;
             this.gameObject = gameObject;
-            Time = tranform.Find("Time").GetComponent<Text>();
-            Description = tranform.Find("Description").GetComponent<Text>();
-            Line = tranform.Find("Line");
+            Time = itemTransform.Find("Time").GetComponent<Text>();
+            Description = itemTransform.Find("Description").GetComponent<Text>();
+            Line = itemTransform.Find("Line");
             // Both the line and the step start hidden, so steps that never get SetData stay
             // invisible.
             Line.gameObject.SetActive(false);

@@ -91,7 +91,7 @@ class WithdrawView : ViewBase
 
     private void RefreshPayInfo(object sender = null, IEvent evt = null)
     {
-        Request.RequsetWithdrawInfos((WithdrawData withdrawData) =>
+        Request.RequestWithdrawInfos((WithdrawData withdrawData) =>
         {
             // Unity's null comparison on gameObject drops replies that arrive after the view is
             // destroyed.
@@ -173,7 +173,7 @@ class WithdrawView : ViewBase
             }
             else
             {
-                Request.RequsetWithdrawMoney(payToken, () =>
+                Request.RequestWithdrawMoney(payToken, () =>
                 {
                     // On success this view closes and WithdrawInfoView opens for the current
                     // MerchId; null is passed as the failure callback.
@@ -237,10 +237,10 @@ class WithdrawView : ViewBase
         public PayItem(GameObject gameObject)
         {
             this.gameObject = gameObject;
-            Transform tranform = gameObject.transform;
-            NewFlag = tranform.Find("New");
-            SelectedFlag = tranform.Find("Selected");
-            NumberText = tranform.Find("Number").GetComponent<Text>();
+            Transform itemTransform = gameObject.transform;
+            NewFlag = itemTransform.Find("New");
+            SelectedFlag = itemTransform.Find("Selected");
+            NumberText = itemTransform.Find("Number").GetComponent<Text>();
             button = gameObject.GetComponent<Button>();
             button.onClick.AddListener(OnBtnClick);
             NewFlag.gameObject.SetActive(false);

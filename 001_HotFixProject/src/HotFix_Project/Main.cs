@@ -28,25 +28,25 @@ namespace HotFix_Project
             GameMgr.Instance.Init();
         }
 
-        public static void LoginByWX(string str)
+        public static void LoginByWX(string userJson)
         {
-            Debug.Log("Main ==> LoginByWX ==> " + str);
+            Debug.Log("Main ==> LoginByWX ==> " + userJson);
             // A null or empty string logs in with a null user.
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(userJson))
             {
                 GameMgr.Instance.Login(null);
                 return;
             }
             Debug.Log("Main ==> LoginByWX ==> 1 ");
-            JsonData obj = JsonMapper.ToObject(str);
+            JsonData json = JsonMapper.ToObject(userJson);
             Debug.Log("Main ==> LoginByWX ==> 2 ");
             // Only openid, nickname and headimgurl are read, each through the indexer, so the JSON
             // must contain all three; the other fields keep their defaults.
             WXUser user = new WXUser()
             {
-                openid = obj["openid"].ToString(),
-                nickname = obj["nickname"].ToString(),
-                headimgurl = obj["headimgurl"].ToString(),
+                openid = json["openid"].ToString(),
+                nickname = json["nickname"].ToString(),
+                headimgurl = json["headimgurl"].ToString(),
             };
             GameMgr.Instance.Login(user);
         }
