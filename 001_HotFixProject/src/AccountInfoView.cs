@@ -25,7 +25,7 @@ public class AccountInfoView : ViewBase
     //海外记录
     RecordItem hwRecordItem;
 
-    private Text dalanceValue;
+    private Text balanceValue;
 
     private Button withdrawBtn;
     private Button accountBtn;
@@ -53,11 +53,11 @@ public class AccountInfoView : ViewBase
         ysRecordItem = new RecordItem(records.Find("YsRecord").gameObject);
         hwRecordItem = new RecordItem(records.Find("HwRecord").gameObject);
 
-        Transform accountFound = content.Find("Account");
-        dalanceValue = accountFound.Find("DalanceValue").GetComponent<Text>();
-        withdrawBtn = accountFound.Find("WithdrawBtn").GetComponent<Button>();
+        Transform account = content.Find("Account");
+        balanceValue = account.Find("DalanceValue").GetComponent<Text>();
+        withdrawBtn = account.Find("WithdrawBtn").GetComponent<Button>();
         withdrawBtn.gameObject.SetActive(GameConfig.Instance.showCashBtn);
-        accountBtn = accountFound.Find("AccountBtn").GetComponent<Button>();
+        accountBtn = account.Find("AccountBtn").GetComponent<Button>();
         accountBtn.gameObject.SetActive(false);
 
         serviceBtn = content.Find("Buttons/ServiceBtn").GetComponent<Button>();
@@ -99,7 +99,7 @@ public class AccountInfoView : ViewBase
     {
         nameText.text = Player.Instance.NickName;
         idText.text = string.Format("Id:{0}", Player.Instance.Id);
-        dalanceValue.text = string.Format("+{0}", Player.Instance.Cash);
+        balanceValue.text = string.Format("+{0}", Player.Instance.Cash);
         if (Player.Instance.IconUrl != null)
         {
             NetMgr.Instance.GetTexture(Player.Instance.IconUrl, (tex) =>

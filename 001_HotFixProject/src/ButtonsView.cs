@@ -99,20 +99,20 @@ public class ButtonsView : ViewBase
     protected void ShowBtnIndex(int index)
     {
         curIndex = index;
-        float v = 0.2f;
+        float duration = 0.2f;
         for(int i = 0; i < buttons.Count; i++)
         {
             RectTransform rect1 = buttons[i].transform.Find("img1").GetComponent<RectTransform>();
             RectTransform rect2 = buttons[i].transform.Find("img2").GetComponent<RectTransform>();
             if(i == index)
             {
-                rect1.DOAnchorPosX(600, v);
-                rect2.DOAnchorPosX(0, v);
+                rect1.DOAnchorPosX(600, duration);
+                rect2.DOAnchorPosX(0, duration);
             } 
             else
             {
-                rect1.DOAnchorPosX(0, v);
-                rect2.DOAnchorPosX(600, v);
+                rect1.DOAnchorPosX(0, duration);
+                rect2.DOAnchorPosX(600, duration);
             }
         }
     }    

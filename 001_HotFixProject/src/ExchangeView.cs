@@ -81,29 +81,29 @@ public class ExchangeView : ViewBase
 
 class ExchangeItem
 {
-    private GameObject org;
+    private GameObject _gameObject;
     private RawImage _icon;
     private Text _text;
-    private Button _b1;
-    private Button _b2;
+    private Button _exchangeBtn;
+    private Button _lackBtn;
     private ExchangeDataItem _data;
-    public ExchangeItem(GameObject org,ExchangeDataItem data)
+    public ExchangeItem(GameObject gameObject,ExchangeDataItem data)
     {
-        this.org = org;
+        _gameObject = gameObject;
         _data = data;
-        _icon = org.transform.Find("Icon").GetComponent<RawImage>();
-        _text = org.transform.Find("Text").GetComponent<Text>();
-        _b1 = org.transform.Find("B1").GetComponent<Button>();
-        _b2 = org.transform.Find("B2").GetComponent<Button>();
+        _icon = gameObject.transform.Find("Icon").GetComponent<RawImage>();
+        _text = gameObject.transform.Find("Text").GetComponent<Text>();
+        _exchangeBtn = gameObject.transform.Find("B1").GetComponent<Button>();
+        _lackBtn = gameObject.transform.Find("B2").GetComponent<Button>();
         _text.text = data.exchangeName;
 
-        Text t1 = _b1.transform.Find("Text").GetComponent<Text>();
-        Text t2 = _b2.transform.Find("Text").GetComponent<Text>();
+        Text t1 = _exchangeBtn.transform.Find("Text").GetComponent<Text>();
+        Text t2 = _lackBtn.transform.Find("Text").GetComponent<Text>();
         t1.text = t2.text = data.alreadyHaveNum + "x" + data.exchangeNeedNum;
-        _b1.gameObject.SetActive(data.alreadyHaveNum >= data.exchangeNeedNum);
-        _b2.gameObject.SetActive(data.alreadyHaveNum < data.exchangeNeedNum);
-        _b1.onClick.AddListener(b1ClickHandle);
-        _b2.onClick.AddListener(b2ClickHandle);
+        _exchangeBtn.gameObject.SetActive(data.alreadyHaveNum >= data.exchangeNeedNum);
+        _lackBtn.gameObject.SetActive(data.alreadyHaveNum < data.exchangeNeedNum);
+        _exchangeBtn.onClick.AddListener(OnExchangeClick);
+        _lackBtn.onClick.AddListener(OnLackClick);
         
         MonoSingleton<ResLoader>.Instance.Load($"Texture/TurnTable/{data.awardImage}.png", r =>
         {
@@ -111,21 +111,21 @@ class ExchangeItem
             _icon.texture = r as Texture2D;
             _icon.SetNativeSize();
         });
-        this.org.SetActive(true);
+        _gameObject.SetActive(true);
     }
 
     public void Destroy()
     {
-        _b1.onClick.RemoveAllListeners();
-        _b2.onClick.RemoveAllListeners();
+        _exchangeBtn.onClick.RemoveAllListeners();
+        _lackBtn.onClick.RemoveAllListeners();
     }
 
-    void b1ClickHandle()
+    void OnExchangeClick()
     {
         Tips.ShowMsg("服务器错误,请联系客服");
     }
 
-    void b2ClickHandle()
+    void OnLackClick()
     {
         Tips.ShowMsg($"还需要{_data.exchangeNeedNum - _data.alreadyHaveNum}个碎片,赶快去抽哟!");
     }

@@ -110,7 +110,7 @@ public class Game
             Action startRound = delegate
             {
                 ViewMgr.Instance.CloseView<GameView>(true);
-                ViewMgr.Instance.OpenView2<GameInView>(ViewLayer.Base);
+                ViewMgr.Instance.OpenViewOnLayer<GameInView>(ViewLayer.Base);
 
                 var gameState1 = new GameState1();
                 Games.Add(gameState1);
@@ -195,7 +195,7 @@ public class Game
             Camera.main.GetComponent<Animator>()
                 .SetInteger("CameraState", 0);
 
-        Timer.Start(1, delegate { ViewMgr.Instance.OpenView2<GameView>(ViewLayer.Base); });
+        Timer.Start(1, delegate { ViewMgr.Instance.OpenViewOnLayer<GameView>(ViewLayer.Base); });
         Clear();
     }
 }

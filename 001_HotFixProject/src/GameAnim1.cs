@@ -20,7 +20,7 @@ public class GameAnim1 : IGameAnim
     private List<Animator> _wayAnimators;
     private List<TextMesh> _texts;
 
-    private readonly List<string> _txts;
+    private readonly List<string> _answers;
     private readonly List<Transform> _selectes;
 
     private Transform _birthPoint;
@@ -32,10 +32,10 @@ public class GameAnim1 : IGameAnim
     private Timer _timer1;
     private Timer _timer2;
 
-    public GameAnim1(List<PlayerMono> allPlayer, List<string> txts, List<Transform> selectes)
+    public GameAnim1(List<PlayerMono> allPlayer, List<string> answers, List<Transform> selectes)
     {
         _allPlayer = allPlayer;
-        _txts = txts;
+        _answers = answers;
         _selectes = selectes;
         InitScene();
     }
@@ -47,10 +47,10 @@ public class GameAnim1 : IGameAnim
         _birthPoint = GameObject.Find("birthPoint").transform;
         _efLight01 = GameObject.Find("ef_light_01").GetComponent<Animator>();
         _efLight01.SetInteger(Light, 0);
-        var temp = GameObject.Find("stagePoints").transform;
+        var stagePointsRoot = GameObject.Find("stagePoints").transform;
         _stagePoints = new List<Transform>();
-        for (var i = 0; i < temp.childCount; i++)
-            _stagePoints.Add(temp.GetChild(i));
+        for (var i = 0; i < stagePointsRoot.childCount; i++)
+            _stagePoints.Add(stagePointsRoot.GetChild(i));
 
         _texts = new List<TextMesh>();
         _wayAnimators = new List<Animator>();
@@ -61,16 +61,16 @@ public class GameAnim1 : IGameAnim
             _texts.Add(GameObject.Find("stage_text_" + i).GetComponent<TextMesh>());
         }
 
-        var tmp = new PlayerMono[_selectes.Count];
+        var firstDancerOfWay = new PlayerMono[_selectes.Count];
 
         _allPlayer.ForEach(item =>
         {
             if (item.wayPlayer) return;
-            if (tmp[item.wayIndex] == null)
+            if (firstDancerOfWay[item.wayIndex] == null)
             {
-                tmp[item.wayIndex] = item;
+                firstDancerOfWay[item.wayIndex] = item;
             }
-            else item.LeadingDancer = tmp[item.wayIndex];
+            else item.LeadingDancer = firstDancerOfWay[item.wayIndex];
         });
 
 
@@ -81,13 +81,12 @@ public class GameAnim1 : IGameAnim
                 UnityEngine.Object.Destroy(go);
             var leadingDancer = new PlayerMono(false, _selectes.Count, i, new Vector3(0, -100, 0), false);
             leadingDancer.transform.name = "LeadingDancer" + i;
-            var player = leadingDancer;
-            player.Dance();
-            player.wayCount = _selectes.Count;
-            _leadingDancers.Add(player);
+            leadingDancer.Dance();
+            leadingDancer.wayCount = _selectes.Count;
+            _leadingDancers.Add(leadingDancer);
             _allPlayer.ForEach(item =>
             {
-                if (item.wayIndex == player.wayIndex && item.wayPlayer)
+                if (item.wayIndex == leadingDancer.wayIndex && item.wayPlayer)
                 {
                     item.LeadingDancers = _leadingDancers;
                 }
@@ -101,7 +100,7 @@ public class GameAnim1 : IGameAnim
         _efLight01.SetInteger(Light, _texts.Count);
         _selectes.ForEach(item =>
         {
-            DOTween.Kill(item.Find("JianBianPP_01").transform, false);
+            DOTween.Kill(item.Find("JianBianPP_01"), false);
             item.Find("JianBianPP_01").localPosition = Vector3.zero;
         });
         // 开始动画
@@ -149,7 +148,7 @@ public class GameAnim1 : IGameAnim
             Timer.Start(0.5f, () =>
             {
                 for (int i = 0; i < _texts.Count; i++)
-                    _texts[i].text = _txts[i];
+                    _texts[i].text = _answers[i];
             }, 1);
             isFirst = false;
         }
@@ -169,39 +168,39 @@ public class GameAnim1 : IGameAnim
         _timer1 = Timer.Start(2, () =>
         {
             for (int i = 0; i < _texts.Count; i++)
-                _texts[i].text = _txts[i];
+                _texts[i].text = _answers[i];
             _startAction?.Invoke();
         }, 1);
     }
 
     public void EndAnim(int right, System.Action action)
     {
-        PlayerMono p = null;
-        foreach (var e in _allPlayer)
+        PlayerMono self = null;
+        foreach (var player in _allPlayer)
         {
-            if (!e.isSelf) continue;
-            p = e;
+            if (!player.isSelf) continue;
+            self = player;
             break;
         }
 
         var downs = new List<int>();
         // 改成如果跑对了 也要弹走 如果把自己的台板弹走 就不变
-        if (p != null && right == p.wayIndex)
+        if (self != null && right == self.wayIndex)
         {
             for (int j = 0; j < _wayAnimators.Count; j++)
-                if (j != p.wayIndex) downs.Add(j);
+                if (j != self.wayIndex) downs.Add(j);
         }
         else
         {
-            if (p != null) downs.Add(p.wayIndex);
+            if (self != null) downs.Add(self.wayIndex);
         }
 
 
-        if (p != null)
-            _texts[p.wayIndex].GetComponent<Renderer>().material.DOFade(0, .5f).SetLoops(2);
+        if (self != null)
+            _texts[self.wayIndex].GetComponent<Renderer>().material.DOFade(0, .5f).SetLoops(2);
         Timer.Start(1, () =>
         {
-            if (p != null && right == p.wayIndex)
+            if (self != null && right == self.wayIndex)
                 SoundMgr.Instance.PlayEff("huhu");
             else
                 SoundMgr.Instance.PlayEff("giveup");
@@ -209,17 +208,17 @@ public class GameAnim1 : IGameAnim
             _allPlayer.ForEach(item =>
             {
                 if (!item.wayPlayer) return;
-                var flag = false;
+                var isDown = false;
                 foreach (var it in downs)
                 {
                     if (item.wayIndex == it)
                     {
-                        flag = true;
+                        isDown = true;
                         break;
                     }
                 }
 
-                if (flag)
+                if (isDown)
                     item.Scare();
                 else
                 {
@@ -240,9 +239,9 @@ public class GameAnim1 : IGameAnim
                         _wayAnimators[i].SetInteger(WayState, 1);
                         _texts[i].text = string.Empty;
                         _texts[i].GetComponent<Renderer>().material.DOFade(1, 0);
-                        var vector3 = _selectes[i].Find("JianBianPP_01").localPosition;
-                        vector3.z = -30;
-                        _selectes[i].Find("JianBianPP_01").localPosition = vector3;
+                        var localPosition = _selectes[i].Find("JianBianPP_01").localPosition;
+                        localPosition.z = -30;
+                        _selectes[i].Find("JianBianPP_01").localPosition = localPosition;
                     }
                 }
             }, 1);

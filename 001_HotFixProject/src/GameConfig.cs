@@ -66,62 +66,62 @@ public class GameConfig
 
     public void Load()
     {
-        var local = ConfigPath + "music_config.json";
-        var local1 = ConfigPath + "game_config.json";
-        var local2 = ConfigPath + "task_config.json";
-        var local3 = ConfigPath + "channel_config.json";
+        var musicConfigPath = ConfigPath + "music_config.json";
+        var gameConfigPath = ConfigPath + "game_config.json";
+        var taskConfigPath = ConfigPath + "task_config.json";
+        var channelConfigPath = ConfigPath + "channel_config.json";
 
-        ResLoader.Instance.Load(local, ab =>
+        ResLoader.Instance.Load(musicConfigPath, asset =>
         {
-            var txt = (TextAsset) ab;
+            var txt = (TextAsset) asset;
             var jsonData = JsonMapper.ToObject(txt.text);
             var jsonDataRecord = jsonData["RECORDS"];
-            foreach (JsonData o in jsonDataRecord) musics.Add(new SystemMusic(o));
+            foreach (JsonData record in jsonDataRecord) musics.Add(new SystemMusic(record));
         });
 
 
-        ResLoader.Instance.Load(local2, ab =>
+        ResLoader.Instance.Load(taskConfigPath, asset =>
         {
-            var txt = (TextAsset) ab;
+            var txt = (TextAsset) asset;
             var jsonData = JsonMapper.ToObject(txt.text);
             var jsonDataRecord = jsonData["RECORDS"];
-            foreach (JsonData o in jsonDataRecord) tasks.Add(new SystemTask(o));
+            foreach (JsonData record in jsonDataRecord) tasks.Add(new SystemTask(record));
         });
 
 
-        ResLoader.Instance.Load(local1, ab =>
+        ResLoader.Instance.Load(gameConfigPath, asset =>
         {
-            var txt = (TextAsset) ab;
+            var txt = (TextAsset) asset;
             var jsonData = JsonMapper.ToObject(txt.text);
             var jsonDataRecord = jsonData["RECORDS"];
-            foreach (JsonData o in jsonDataRecord)
+            foreach (JsonData record in jsonDataRecord)
             {
-                game1AwardDown = int.Parse(o["game_one_down"].ToString());
-                game1AwardUp = int.Parse(o["game_one_top"].ToString());
+                game1AwardDown = int.Parse(record["game_one_down"].ToString());
+                game1AwardUp = int.Parse(record["game_one_top"].ToString());
 
-                game2AwardDown = int.Parse(o["game_two_down"].ToString());
-                game2AwardUp = int.Parse(o["game_two_top"].ToString());
+                game2AwardDown = int.Parse(record["game_two_down"].ToString());
+                game2AwardUp = int.Parse(record["game_two_top"].ToString());
 
-                videoAddPower = int.Parse(o["life_video"].ToString());
-                videoAddPowerUp = int.Parse(o["life_video_top"].ToString());
+                videoAddPower = int.Parse(record["life_video"].ToString());
+                videoAddPowerUp = int.Parse(record["life_video_top"].ToString());
 
-                gameWinDown = int.Parse(o["game_win_down"].ToString());
-                gameWinUp = int.Parse(o["game_win_top"].ToString());
+                gameWinDown = int.Parse(record["game_win_down"].ToString());
+                gameWinUp = int.Parse(record["game_win_top"].ToString());
 
-                powerUp = int.Parse(o["life_top"].ToString());
+                powerUp = int.Parse(record["life_top"].ToString());
             }
         });
 
         //请求渠道配置
-        ResLoader.Instance.Load(local3, ab =>
+        ResLoader.Instance.Load(channelConfigPath, asset =>
         {
-            var txt = (TextAsset) ab;
+            var txt = (TextAsset) asset;
             var jsonData = JsonMapper.ToObject(txt.text);
             var jsonDataRecord = jsonData["RECORDS"];
-            foreach (JsonData o in jsonDataRecord)
+            foreach (JsonData record in jsonDataRecord)
             {
-                showCashBtn = bool.Parse(o["showCashBtn"].ToString());
-                showAD = bool.Parse(o["showAD"].ToString());
+                showCashBtn = bool.Parse(record["showCashBtn"].ToString());
+                showAD = bool.Parse(record["showAD"].ToString());
             }
         });
     }
@@ -138,26 +138,26 @@ public class SystemJamAnswer
     {
         if (jsonData == null) return;
         if (jsonData.Keys.Contains("title"))
-            foreach (var i in jsonData["title"])
+            foreach (var answer in jsonData["title"])
             {
-                if (i != null)
-                    title.Add(i.ToString());
+                if (answer != null)
+                    title.Add(answer.ToString());
             }
 
 
         if (jsonData.Keys.Contains("singer"))
-            foreach (var i in jsonData["singer"])
+            foreach (var answer in jsonData["singer"])
             {
-                if (i != null)
-                    singer.Add(i.ToString());
+                if (answer != null)
+                    singer.Add(answer.ToString());
             }
 
 
         if (jsonData.Keys.Contains("age"))
-            foreach (var i in jsonData["age"])
+            foreach (var answer in jsonData["age"])
             {
-                if (i != null)
-                    age.Add(i.ToString());
+                if (answer != null)
+                    age.Add(answer.ToString());
             }
     }
 }

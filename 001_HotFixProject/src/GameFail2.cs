@@ -141,7 +141,7 @@ public class GameFail2 : ViewBase
         time = time / 1000;
         if (time <= 0)
         {
-            _onlineText.text = $"立即领取";
+            _onlineText.text = "立即领取";
         }
         else
         {

@@ -35,11 +35,11 @@ public class GameInView : ViewBase
         _tips3 = transform.Find("tips3").GetComponent<RectTransform>();
         for (int i = 5; i >= 1; i--)
         {
-            _list.Add(transform.Find("hongbao/fg" + i).GetComponent<RectTransform>());
+            _hongbaoParts.Add(transform.Find("hongbao/fg" + i).GetComponent<RectTransform>());
         }
     }
 
-    readonly List<RectTransform> _list = new List<RectTransform>();
+    readonly List<RectTransform> _hongbaoParts = new List<RectTransform>();
 
     protected override void OnEnable()
     {
@@ -100,11 +100,11 @@ public class GameInView : ViewBase
             _goldText.text = Player.Instance.Gold.ToString();
         if (_powerText != null)
             _powerText.text = Player.Instance.Power.ToString() + "/" + GameConfig.Instance.powerUp;
-        var pnum = Player.Instance.TotalWinNum % 5;
+        var litParts = Player.Instance.TotalWinNum % 5;
         for (int i = 0; i < 5; i++)
         {
-            if (_list[i] != null && _list[i].gameObject != null)
-                _list[i].gameObject.SetActive(pnum > i);
+            if (_hongbaoParts[i] != null && _hongbaoParts[i].gameObject != null)
+                _hongbaoParts[i].gameObject.SetActive(litParts > i);
         }
     }
 

@@ -95,7 +95,7 @@ public class GameMgr
                 PlayerPrefs.SetString("headimgurl", user == null ? "" : user.headimgurl);
                 PlayerPrefs.SetString("code", SystemInfo.deviceUniqueIdentifier);
                 Clear();
-                ViewMgr.Instance.OpenView2<GameView>(ViewLayer.Base);
+                ViewMgr.Instance.OpenViewOnLayer<GameView>(ViewLayer.Base);
                 
                 if (user != null)
                 {

@@ -61,7 +61,7 @@ public class GameWin1 : ViewBase
         base.OnEnable();
         _btn1.onClick.AddListener(() => { SoundMgr.Instance.PlayBtnClick(); ViewMgr.Instance.CloseView<GameWin1>(); Game.Next();});
         
-        Action<bool> act =isDouble =>
+        Action<bool> finishAward =isDouble =>
         {
             if (isDouble)
             {
@@ -110,16 +110,15 @@ public class GameWin1 : ViewBase
             {
                 if (b)
                 {
-                    var text = _goldText.text + " x2";
-                    _goldText.DOText(text,0.2f);
+                    _goldText.DOText(_goldText.text + " x2", 0.2f);
                 }
-                act(b);
+                finishAward(b);
             });
 		});
         _btn3.onClick.AddListener(()=>
 		{
 			SoundMgr.Instance.PlayBtnClick();
-			act(false);
+			finishAward(false);
 		});
         _btn4.onClick.AddListener(()=>
 		{

@@ -68,8 +68,7 @@ public class GameWin2 : ViewBase
 				if (b)
 				{
 					Request.VideoReport(Request.VideoType.GameWin);
-					var text = _goldText.text + " x2";
-					_goldText.DOText(text,0.2f);
+					_goldText.DOText(_goldText.text + " x2", 0.2f);
 					Game.AddVideo();
 					Game.AddSpecialAction(2);
 				}

@@ -140,7 +140,6 @@ public class OnLineView : ViewBase {
         
         _text.text = $"+{Player.Instance.OnlineAwardNum.ToString()}";
         
-        var leftTime = (Player.Instance.OnlineTime - Utils.GetTime(System.DateTime.Now)) / 1000;
         if (_timer == null || !_timer.IsStart) _timer = Timer.Start(1.0f, TimeUpdate, 0);   
         TimeUpdate();
     }

@@ -20,8 +20,8 @@ public class PlayerMono
     private Tweener _tweenPath;
     public bool isDown;
 
-    private float time;
-    private float cTime;
+    private float danceElapsed;
+    private float nextJumpDelay;
     private List<int> ways;
 
 
@@ -49,9 +49,9 @@ public class PlayerMono
 
     public PlayerMono(bool isSelf, int wayCount, int wayIndex, Vector3 targetPoint, bool wayPlayer = true)
     {
-        ResLoader.Instance.Load("player/player_0" + Utils.Random(1, 3) + ".prefab", org =>
+        ResLoader.Instance.Load("player/player_0" + Utils.Random(1, 3) + ".prefab", prefab =>
         {
-            gameObject = (GameObject) Object.Instantiate(org);
+            gameObject = (GameObject) Object.Instantiate(prefab);
             transform = gameObject.transform;
             animator = gameObject.transform.Find("player01").GetComponent<Animator>();
             this.wayCount = wayCount;
@@ -97,10 +97,10 @@ public class PlayerMono
         else
         {
             // 和台子中心对称
-            var d = index > wayIndex ? -1 : 1;
+            var direction = index > wayIndex ? -1 : 1;
             var start = transform.position;
             start.y = -6;
-            var ray = new Ray(start, transform.right * d);
+            var ray = new Ray(start, transform.right * direction);
             var hits = Physics.RaycastAll(ray, 1000, LayerMask.GetMask("XuanZhong"));
             if (hits != null && hits.Length > 0)
             {
@@ -112,14 +112,14 @@ public class PlayerMono
                         continue;
                     }
 
-                    var yy = wayCount == 3 ? 2 : 1.5f;
-                    var dis = (hit.distance + yy) * d;
+                    var landingOffset = wayCount == 3 ? 2 : 1.5f;
+                    var dis = (hit.distance + landingOffset) * direction;
                     if (!fixedPoint)
                     {
-                        dis = (hit.distance + Utils.Random(1, yy * 1.2f)) * d;
+                        dis = (hit.distance + Utils.Random(1, landingOffset * 1.2f)) * direction;
                     }
-                    var start1 = transform.position;
-                    var endpos = new Vector3(start1.x + dis, 2.5f, start1.z);
+                    var position = transform.position;
+                    var endpos = new Vector3(position.x + dis, 2.5f, position.z);
 
                     System.Action action = () =>
                     {
@@ -237,22 +237,22 @@ public class PlayerMono
         if (wayIndex < 0 || !wayPlayer || isSelf || isDown || !isStart) return;
         if (CurState == PlayerState.Dance && ways.Count > 1)
         {
-            time += Time.deltaTime;
-            if (time > cTime && Utils.Random(0, 100) > 98)
+            danceElapsed += Time.deltaTime;
+            if (danceElapsed > nextJumpDelay && Utils.Random(0, 100) > 98)
             {
-                var temp = wayIndex;
-                while (temp == wayIndex)
-                    temp = ways[Utils.Random(0, ways.Count - 1)];
-                Jump(temp, null, false);
-                cTime = Utils.Random(3f, 5f);
-                time = 0;
+                var nextWay = wayIndex;
+                while (nextWay == wayIndex)
+                    nextWay = ways[Utils.Random(0, ways.Count - 1)];
+                Jump(nextWay, null, false);
+                nextJumpDelay = Utils.Random(3f, 5f);
+                danceElapsed = 0;
             }
         }
     }
 
     public void Start(List<int> ways)
     {
-        cTime = Utils.Random(3f, 5f);
+        nextJumpDelay = Utils.Random(3f, 5f);
         this.ways = ways;
         isStart = true;
     }

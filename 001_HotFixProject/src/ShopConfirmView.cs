@@ -38,14 +38,14 @@ public class ShopConfirmView:ViewBase
     {
         base.InitUIMono(uiMono);
         
-        windowContent = transform.Find("WindowContent").GetComponent<Transform>();
+        windowContent = transform.Find("WindowContent");
         
-        comm = windowContent.Find("Comm").GetComponent<Transform>();
+        comm = windowContent.Find("Comm");
         c_nameText = comm.Find("NameText").GetComponent<Text>();
         c_awardNum = comm.Find("AwardNum").GetComponent<Text>();
         c_rawImage = comm.Find("RawImage").GetComponent<RawImage>();
         
-        task = windowContent.Find("Task").GetComponent<Transform>();
+        task = windowContent.Find("Task");
         t_nameText = task.Find("NameText").GetComponent<Text>();
         t_descriptionText = task.Find("DescriptionText").GetComponent<Text>();
         t_awardText = task.Find("AwardText").GetComponent<Text>();
@@ -160,8 +160,8 @@ public class ShopConfirmView:ViewBase
 
     public override void Show(params object[] parameters) {
         gameObject.SetActive(true);
-        windowContent.transform.localScale = Vector3.zero;
-        windowContent.transform.DOScale(1, 0.5f);
+        windowContent.localScale = Vector3.zero;
+        windowContent.DOScale(1, 0.5f);
         data = parameters[0] as ShopView.CustomData;
         srcImg = parameters[1] as RectTransform;
         action = parameters[2] as Action;

@@ -11,18 +11,18 @@ public class ShopView : ViewBase
         public int id;
         public string iconUrl;
         public string name;
-        public bool geted;
+        public bool isBought;
         public int type; //物品类型
         public int buyType; //购买类型
         public string info; //信息
         public int award; //奖励
         public int buyCost; //花费
         
-        public CustomData(int id, string iconUrl,string name,bool geted, int type, int buyType, string info, int award, int buyCost) {
+        public CustomData(int id, string iconUrl,string name,bool isBought, int type, int buyType, string info, int award, int buyCost) {
             this.id = id;
             this.iconUrl = iconUrl;
             this.name = name;
-            this.geted = geted;
+            this.isBought = isBought;
             this.type = type;
             this.buyType = buyType;
             this.info = info;
@@ -53,10 +53,10 @@ public class ShopView : ViewBase
     private Transform top;
     private Button closeBtn;
     private Text resTimeImage;
-    private Text refeshTimeText;
+    private Text refreshTimeText;
     private Transform content;
     private Transform down;
-    private Button refeshBtn;
+    private Button refreshBtn;
     private Text refNumText;
     private Transform alphaMask;
     List<Button> itemList = new List<Button>();
@@ -66,20 +66,20 @@ public class ShopView : ViewBase
 
     public override void InitUIMono(BaseMonoBehaviour uiMono) {
         base.InitUIMono(uiMono);
-        top = transform.Find("Top").GetComponent<Transform>();
-        content = transform.Find("Content").GetComponent<Transform>();
-        down = transform.Find("Down").GetComponent<Transform>();
-        alphaMask = transform.Find("AlphaMask").GetComponent<Transform>();
+        top = transform.Find("Top");
+        content = transform.Find("Content");
+        down = transform.Find("Down");
+        alphaMask = transform.Find("AlphaMask");
         for (var i = 0; i < 6; i++) {
             itemList.Add(content.Find($"Item{i}").GetComponent<Button>());
         }
         
         closeBtn = top.Find("CloseBtn").GetComponent<Button>();
         resTimeImage = top.Find("ResTimeImage").GetComponent<Text>();
-        refeshTimeText = top.Find("RefeshTimeText").GetComponent<Text>();
+        refreshTimeText = top.Find("RefeshTimeText").GetComponent<Text>();
 
-        refeshBtn = down.Find("RefeshBtn").GetComponent<Button>();
-        refNumText = refeshBtn.transform.Find("RefNumText").GetComponent<Text>();
+        refreshBtn = down.Find("RefeshBtn").GetComponent<Button>();
+        refNumText = refreshBtn.transform.Find("RefNumText").GetComponent<Text>();
         
         alphaMask.gameObject.SetActive(false);
 
@@ -97,17 +97,17 @@ public class ShopView : ViewBase
         if (refreshTimeRoutine != null)
             refreshTimeRoutine = MonoSingleton<CoroutineInstance>.Instance.StartCoroutine(RefreshTimeUI());
         for (var i = 0; i < itemList.Count; i++) {
-            var x = i;
+            var index = i;
             itemList[i].onClick.AddListener(() =>
             {
                 SoundMgr.Instance.PlayBtnClick();
-                ItemClick(x);
+                ItemClick(index);
             });
         }
         
-        refeshBtn.onClick.AddListener(() =>
+        refreshBtn.onClick.AddListener(() =>
         {
-            RefeshBtnClick();
+            RefreshBtnClick();
         });
         
         closeBtn.onClick.AddListener(() =>
@@ -119,7 +119,7 @@ public class ShopView : ViewBase
     
     protected override void OnDisable() {
         base.OnDisable();
-        refeshBtn.onClick.RemoveAllListeners();
+        refreshBtn.onClick.RemoveAllListeners();
         closeBtn.onClick.RemoveAllListeners();
 
         for (int i = 0; i < itemList.Count; i++) {
@@ -136,7 +136,7 @@ public class ShopView : ViewBase
     }
     
     protected void RefreshUI() {
-        refNumText.text = Player.Instance.Shop.RefreshNum.ToString() ?? "";
+        refNumText.text = Player.Instance.Shop.RefreshNum.ToString();
         if (refreshTimeRoutine != null)
             MonoSingleton<CoroutineInstance>.Instance.StopCoroutine(refreshTimeRoutine);
         refreshTimeRoutine = MonoSingleton<CoroutineInstance>.Instance.StartCoroutine(RefreshTimeUI());
@@ -152,30 +152,30 @@ public class ShopView : ViewBase
             });
             
             var got = itemList[i].transform.Find("GetImage").GetComponent<Image>();
-            got.gameObject.SetActive(data.geted);
+            got.gameObject.SetActive(data.isBought);
         }
     }
 
     IEnumerator RefreshTimeUI() {
         yield return new WaitForSeconds(1);
-        if (refeshTimeText != null) {
+        if (refreshTimeText != null) {
             var leftTime = (Player.Instance.Shop.Time - Utils.GetTime(System.DateTime.Now)) / 1000;
             if (leftTime <= 0) {
-                refeshTimeText.text = "00:00";
+                refreshTimeText.text = "00:00";
                 yield break;
             }
 
             float min = Mathf.Floor(leftTime / 60);
             float s10 = Mathf.Floor((leftTime - min * 60) / 10);;
             float s = leftTime - min * 60 - s10 * 10;
-            refeshTimeText.text = $"{min}:{s10}{s}";
+            refreshTimeText.text = $"{min}:{s10}{s}";
             refreshTimeRoutine = MonoSingleton<CoroutineInstance>.Instance.StartCoroutine(RefreshTimeUI());
         }
     }
     
     private void ItemClick(int index) {
         currentIndex = index;
-        if (!shopData[index].geted) {
+        if (!shopData[index].isBought) {
             ShowWindow();
         }
         else {
@@ -183,7 +183,7 @@ public class ShopView : ViewBase
         }
     }
 
-    private void RefeshBtnClick() {
+    private void RefreshBtnClick() {
         if (Player.Instance.Shop.RefreshNum > 0) {
             SoundMgr.Instance.PlayBtnClick();
             ShareAdExt.LoadAutoShowRewardAd((b) => {
@@ -208,8 +208,7 @@ public class ShopView : ViewBase
     }
 
     private void ShowWindow() {
-        var cd = shopData[currentIndex];
-        ShopConfirmView.Show(cd, itemList[currentIndex].transform.Find("Icon").GetComponent<RectTransform>(), () => {
+        ShopConfirmView.Show(shopData[currentIndex], itemList[currentIndex].transform.Find("Icon").GetComponent<RectTransform>(), () => {
             Request.ShopList(() =>
             {
                 SetData();

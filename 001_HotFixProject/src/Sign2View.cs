@@ -64,8 +64,7 @@ public class Sign2View : ViewBase
     {
         Request.SignInfo(res =>
             {
-                var rest = JsonMapper.ToObject<SignInfo>(res);
-                _signInfo = rest;
+                _signInfo = JsonMapper.ToObject<SignInfo>(res);
                 GetSignDayStatus();
             },
             () => { DisableSign(); });
@@ -83,15 +82,15 @@ public class Sign2View : ViewBase
         {
             Transform day = _signDays[i];
             //冷饮放大赛，抽现金，提现红包
-            string sign_path = "";
+            string iconPath = "";
             if (_signInfo.signs[i].awardType == 0)
-                sign_path = "UIRes/Sign/cold_luck.png";
+                iconPath = "UIRes/Sign/cold_luck.png";
             else if (_signInfo.signs[i].awardType == 1)
-                sign_path = "UIRes/Sign/money_luck.png";
+                iconPath = "UIRes/Sign/money_luck.png";
             else
-                sign_path = "UIRes/Sign/lift.png";
-            if (i == 4) sign_path = "UIRes/Sign/day5.png";
-            MonoSingleton<ResLoader>.Instance.Load(sign_path,
+                iconPath = "UIRes/Sign/lift.png";
+            if (i == 4) iconPath = "UIRes/Sign/day5.png";
+            MonoSingleton<ResLoader>.Instance.Load(iconPath,
                 (UnityEngine.Object res) =>
                 {
                     if (day != null)
@@ -152,13 +151,13 @@ public class Sign2View : ViewBase
     {
         SoundMgr.Instance.PlayBtnClick();
 
-        if (_signInfo.signs[_signInfo.last].videoGain == 9)
+        if (_signInfo.signs[_signInfo.last].videoGain == (int)DailyTaskView.VideoGainType.NOADGET)
         {
             ConfirmNormalSign();
             return;
         }
 
-        if (_signInfo.signs[_signInfo.last].videoGain == 1)
+        if (_signInfo.signs[_signInfo.last].videoGain == (int)DailyTaskView.VideoGainType.DOUBLEGET)
         {
             ConfirmVideoSign();
             return;
@@ -182,9 +181,9 @@ public class Sign2View : ViewBase
 
     private void OpenPop()
     {
-        Action<bool> persentFunc = b => { if (b) ConfirmVideoSign(); else ConfirmNormalSign(); };
+        Action<bool> onSignChoice = b => { if (b) ConfirmVideoSign(); else ConfirmNormalSign(); };
 
-        ViewMgr.Instance.OpenView<Sign2ConfirmView>(persentFunc);
+        ViewMgr.Instance.OpenView<Sign2ConfirmView>(onSignChoice);
     }
 
     private void ConfirmNormalSign()

@@ -47,7 +47,7 @@ public class TurnTableView : ViewBase
         for (int i = 0; i < panel.childCount; i++)
             prizeSlots.Add(new TurnItem(panel.GetChild(i).gameObject));
 
-        exchangeBtn = bg.transform.Find("ExchangeBtn").GetComponent<Button>();
+        exchangeBtn = bg.Find("ExchangeBtn").GetComponent<Button>();
 
         startDrawBtn.interactable = false;
     }
@@ -55,7 +55,7 @@ public class TurnTableView : ViewBase
     protected override void OnEnable()
     {
         base.OnEnable();
-        startDrawBtn.onClick.AddListener(OnstartDrawBtn);
+        startDrawBtn.onClick.AddListener(OnStartDrawBtn);
         closeBtn.onClick.AddListener(OnCloseBtn);
         exchangeBtn.onClick.AddListener(OnExchangeBtn);
     }
@@ -74,7 +74,7 @@ public class TurnTableView : ViewBase
             base.Show(parameters);
             curLotteryResp = JsonMapper.ToObject<LotteryResp>(result);
             Player.Instance.ShuiGuojiAward = curLotteryResp.currentVideoNum >= 3;
-            InitSoltItem();
+            InitSlotItems();
         }, (result) => { ViewMgr.Instance.CloseView<TurnTableView>(true); });
     }
 
@@ -83,10 +83,10 @@ public class TurnTableView : ViewBase
     {
         if (isDrawing)
         {
-            var a = drawingIndex / 2;
-            var k = Math.Max(0, 1 - Math.Abs(a - drawTimer) / a);
-            var s = (1 + 70 * k) * Time.deltaTime;
-            drawTimer += s;
+            var halfway = drawingIndex / 2;
+            var boost = Math.Max(0, 1 - Math.Abs(halfway - drawTimer) / halfway);
+            var step = (1 + 70 * boost) * Time.deltaTime;
+            drawTimer += step;
 
             if (drawTimer > drawingIndex)
             {
@@ -129,7 +129,7 @@ public class TurnTableView : ViewBase
                 TurnItem item = prizeSlots[i];
                 if (i == selectIndex)
                 {
-                    item.Active(s * 5, 1);
+                    item.Active(step * 5, 1);
                 }
                 else
                     item.Hide();
@@ -143,7 +143,7 @@ public class TurnTableView : ViewBase
         {
             curLotteryResp = JsonMapper.ToObject<LotteryResp>(result);
             Player.Instance.ShuiGuojiAward = curLotteryResp.currentVideoNum >= 3;
-            InitSoltItem();
+            InitSlotItems();
         },
         (result) =>
         {
@@ -165,7 +165,7 @@ public class TurnTableView : ViewBase
         ViewMgr.Instance.OpenView<ExchangeView>(curLotteryResp.thisRoundEndTime);
     }
 
-    private void InitSoltItem()
+    private void InitSlotItems()
     {
         if (!curLotteryResp.lotteryAwardModels.Any())
         {
@@ -223,7 +223,7 @@ public class TurnTableView : ViewBase
         }
     }
 
-    private void OnstartDrawBtn()
+    private void OnStartDrawBtn()
     {
         SoundMgr.Instance.PlayBtnClick();
         startDrawBtn.interactable = false;
@@ -269,7 +269,7 @@ public class TurnTableView : ViewBase
     private void GetPrize()
     {
         isDrawing = false;
-        OpenOpoView();
+        OpenConfirmView();
     }
 
     //抽奖结束
@@ -278,7 +278,7 @@ public class TurnTableView : ViewBase
         GetTurnItem();
     }
 
-    private void OpenOpoView()
+    private void OpenConfirmView()
     {
         Action action = GetTurnItem;
 

@@ -61,7 +61,7 @@ public class ViewMgr
         rect.anchorMin = Vector2.zero;
         rect.anchorMax = Vector2.one;
         rect.sizeDelta = Vector2.zero;
-        mask.gameObject.SetActive(false);
+        mask.SetActive(false);
         mask.transform.localScale = Vector3.one;
         mask.transform.localPosition = Vector3.zero;
     }
@@ -69,7 +69,7 @@ public class ViewMgr
     public void OpenView<T>(params object[] parameters)
         where T : ViewBase, new()
     {
-        var assetConfig = CheckAssetPath(typeof(T));
+        var assetConfig = GetAssetConfig(typeof(T));
         if (assetConfig == null)
             return;
 
@@ -83,10 +83,10 @@ public class ViewMgr
         }, ViewLayer.UI);
     }
 
-    public void OpenView2<T>(ViewLayer viewLayer = ViewLayer.Base, params object[] parameters)
+    public void OpenViewOnLayer<T>(ViewLayer viewLayer = ViewLayer.Base, params object[] parameters)
         where T : ViewBase, new()
     {
-        var assetConfig = CheckAssetPath(typeof(T));
+        var assetConfig = GetAssetConfig(typeof(T));
         if (assetConfig == null)
             return;
 
@@ -120,18 +120,18 @@ public class ViewMgr
                 {
                     viewParent = uiLayer;
                     bool isBtn = typeof(T) == typeof(ButtonsView);
-                    int count = uiLayer.transform.childCount;
+                    int count = uiLayer.childCount;
                     mask.transform.SetSiblingIndex(count-(isBtn?2:1));
                     mask.SetActive(true);
                 }
                 else
                     viewParent = topLayer;
-                GameObject gObject = UnityEngine.Object.Instantiate(uiViewSource as GameObject,viewParent);
-                BaseMonoBehaviour view = gObject.AddComponent<BaseMonoBehaviour>();
-                view.gameObject.SetActive(false);
+                GameObject viewObject = UnityEngine.Object.Instantiate(uiViewSource as GameObject,viewParent);
+                BaseMonoBehaviour uiMono = viewObject.AddComponent<BaseMonoBehaviour>();
+                uiMono.gameObject.SetActive(false);
                 // 获取UI组件
                 uiView = new T();
-                uiView.InitUIMono(view);
+                uiView.InitUIMono(uiMono);
 
                 _allUiViews[assetConfig] = uiView;
                 action.Invoke(uiView);
@@ -143,7 +143,7 @@ public class ViewMgr
         }
     }
 
-    public void CloseView<T>(bool isDestory=true)
+    public void CloseView<T>(bool isDestroy=true)
     {
         var key = typeof(T).GetHashCode();
         AssetConfig config = null;
@@ -156,8 +156,8 @@ public class ViewMgr
                 _event.Dispatch(this, _uiExitArgs);
                 bool isUI = view.transform.parent == uiLayer;
                 int count = view.transform.parent.childCount;
-                view.Hide(isDestory);
-                if (isDestory)
+                view.Hide(isDestroy);
+                if (isDestroy)
                     _allUiViews.Remove(config);
                 if (isUI)
                 {
@@ -179,14 +179,14 @@ public class ViewMgr
         CloseView<LoginView>();
     }
 
-    AssetConfig CheckAssetPath(Type t)
+    AssetConfig GetAssetConfig(Type viewType)
     {
-        var key = t.GetHashCode();
+        var key = viewType.GetHashCode();
         AssetConfig config = null;
         if (!_uiAssetPath.TryGetValue(key, out config))
         {
             string bundleName = null;
-            object[] customAttributes = t.GetCustomAttributes(typeof(UIViewAttribute), false);
+            object[] customAttributes = viewType.GetCustomAttributes(typeof(UIViewAttribute), false);
 
             if (customAttributes.Length > 0)
             {
@@ -197,7 +197,7 @@ public class ViewMgr
             }
             else
             {
-                bundleName = t.Name;
+                bundleName = viewType.Name;
             }
 
             if (string.IsNullOrEmpty(bundleName))

@@ -13,7 +13,7 @@ class WaitView : ViewBase
     public static void Show()
     {
         if (instance == null)
-            ViewMgr.Instance.OpenView2<WaitView>(ViewLayer.Top);
+            ViewMgr.Instance.OpenViewOnLayer<WaitView>(ViewLayer.Top);
         else
             instance.gameObject.SetActive(true);
     }

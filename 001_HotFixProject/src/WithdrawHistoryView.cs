@@ -61,7 +61,7 @@ public class WithdrawHistoryView : ViewBase
         for (int i = 0; i < recordItems.Length; i++)
         {
             GameObject go = GameObject.Instantiate(itemPrefab, scrollGrid);
-            go.gameObject.SetActive(true);
+            go.SetActive(true);
             // Copying i into index gives each click closure its own value instead of the shared
             // loop variable.
             int index = i;

@@ -121,7 +121,7 @@ class WithdrawView : ViewBase
         {
             int index = i;
             GameObject go = GameObject.Instantiate(itemPrefab, payInfoGrid);
-            go.gameObject.SetActive(true);
+            go.SetActive(true);
 
             PayItem payItem = new PayItem(go);
             payItem.UpdateData(withdrawInfos[i]);
@@ -213,7 +213,7 @@ class WithdrawView : ViewBase
             // uses.
             if(item.MerchId > withdrawData.MerchId)
             {
-                conditionText.text = string.Format("请先完成前置任务");
+                conditionText.text = "请先完成前置任务";
             }else
             {
                 conditionText.text = withdrawData.Condition;
@@ -257,19 +257,19 @@ class WithdrawView : ViewBase
             NumberText.text = (withdrawInfo.Money / 100f).ToString() + "元";
         }
 
-        public void SetSelected(bool isTrue)
+        public void SetSelected(bool selected)
         {
-            SelectedFlag.gameObject.SetActive(isTrue);
+            SelectedFlag.gameObject.SetActive(selected);
         }
 
-        public void SetNew(bool b)
+        public void SetNew(bool isNew)
         {
-            NewFlag.gameObject.SetActive(b);
+            NewFlag.gameObject.SetActive(isNew);
         }
 
-        public void SetButtonEnable(bool b)
+        public void SetButtonEnable(bool enable)
         {
-            button.interactable = b;
+            button.interactable = enable;
         }
     }
 }
