@@ -32,7 +32,7 @@ public class JillionSdkManager
     {
 #if UNITY_ANDROID && !UNITY_EDITOR
         jillionManagerClass = new AndroidJavaClass("com.callalio.unityproject.JillionManager");
-        jillionManagerClass.CallStatic(JillionInitFunc, Unity2Android.UnityPlayerActive, appKey.ToString(), appName, channel);
+        jillionManagerClass.CallStatic(JillionInitFunc, Unity2Android.UnityPlayerActivity, appKey.ToString(), appName, channel);
 #elif !UNITY_EDITOR && UNITY_IOS
         _InitBD(appKey.ToString(), appName, channel);
 #endif
@@ -41,14 +41,14 @@ public class JillionSdkManager
     public static void ActiveStart()
     {
 #if UNITY_ANDROID && !UNITY_EDITOR
-        jillionManagerClass.CallStatic(JillionActiveStartFunc, Unity2Android.UnityPlayerActive);
+        jillionManagerClass.CallStatic(JillionActiveStartFunc, Unity2Android.UnityPlayerActivity);
 #endif
     }
 
     public static void ActiveEnd()
     {
 #if UNITY_ANDROID && !UNITY_EDITOR
-        jillionManagerClass.CallStatic(JillionActiveEndFunc, Unity2Android.UnityPlayerActive);
+        jillionManagerClass.CallStatic(JillionActiveEndFunc, Unity2Android.UnityPlayerActivity);
 #endif
     }
 

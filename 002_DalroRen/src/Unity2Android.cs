@@ -30,13 +30,13 @@ public class Unity2Android : MonoBehaviour {
             return _unityPlayerClass;
         }
     }
-    private static AndroidJavaObject _unityPlayerActive;
-    public static AndroidJavaObject UnityPlayerActive {
+    private static AndroidJavaObject _unityPlayerActivity;
+    public static AndroidJavaObject UnityPlayerActivity {
         get {
-            if (_unityPlayerActive == null) {
-                _unityPlayerActive = UnityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
+            if (_unityPlayerActivity == null) {
+                _unityPlayerActivity = UnityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
             }
-            return _unityPlayerActive;
+            return _unityPlayerActivity;
         }
     }
 
@@ -49,11 +49,11 @@ public class Unity2Android : MonoBehaviour {
     /// <param name="actionName"></param>
     /// <param name="args"></param>
     public static void Unity2AndroidAction(string actionName, params object[] args) {
-        UnityPlayerActive.Call(actionName, args);
+        UnityPlayerActivity.Call(actionName, args);
     }
 
     public static object Unity2AndroidFunc<T>(string actionName, params object[] args) {
-        return UnityPlayerActive.Call<T>(actionName, args);
+        return UnityPlayerActivity.Call<T>(actionName, args);
     }
 
     public static void Unity2AndroidAction(string className, string funcName, params object[] args) {
