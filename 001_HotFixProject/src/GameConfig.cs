@@ -193,11 +193,11 @@ public class SystemMusic
 
 public class SystemTask
 {
-    public int AwardNnum;
+    public int AwardNum;
     public int AwardType;
     public int Id;
 
-    public int TargetNnum;
+    public int TargetNum;
 
 
     // 任务类型
@@ -231,9 +231,9 @@ public class SystemTask
         TaskType = int.Parse(data["task_type"].ToString());
         TaskName = data["task_name"].ToString();
         TaskInfo = data["task_info"].ToString();
-        TargetNnum = string.IsNullOrEmpty(data["target_num"].ToString()) ? 0 : int.Parse(data["target_num"].ToString());
+        TargetNum = string.IsNullOrEmpty(data["target_num"].ToString()) ? 0 : int.Parse(data["target_num"].ToString());
         VideoGain = string.IsNullOrEmpty(data["video_gain"].ToString()) ? 0 : int.Parse(data["video_gain"].ToString());
         AwardType = string.IsNullOrEmpty(data["award_type"].ToString()) ? 0 : int.Parse(data["award_type"].ToString());
-        AwardNnum = string.IsNullOrEmpty(data["award_num"].ToString()) ? 0 : int.Parse(data["award_num"].ToString());
+        AwardNum = string.IsNullOrEmpty(data["award_num"].ToString()) ? 0 : int.Parse(data["award_num"].ToString());
     }
 }

@@ -42,7 +42,7 @@ public class ShopView : ViewBase
                 var task = GameConfig.Instance.tasks.Find(t => item.AwardNum == t.Id);
                 if (task != null) {
                     info = task.TaskInfo;
-                    award = task.AwardNnum;
+                    award = task.AwardNum;
                 }
             }
             shopData.Add(new CustomData(item.Id,
